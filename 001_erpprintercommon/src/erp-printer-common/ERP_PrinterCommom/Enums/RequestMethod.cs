@@ -1,0 +1,10 @@
+namespace ERP_PrinterCommom.Enums
+{
+    public enum RequestMethod
+    {
+        GET,
+        PUT,
+        POST,
+        DELETE
+    }
+}

@@ -1,0 +1,7 @@
+namespace ERP_PrinterCommom.Models;
+
+public class ExpeditionTagCompany
+{
+    public string? CompanyName { get; set; }
+    public string? Cnpj { get; set; }
+}

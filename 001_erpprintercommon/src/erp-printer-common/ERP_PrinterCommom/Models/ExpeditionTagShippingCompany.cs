@@ -1,0 +1,7 @@
+namespace ERP_PrinterCommom.Models;
+
+public class ExpeditionTagShippingCompany
+{
+    public string Code { get; set; }
+    public string CompanyName { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace ERP_PrinterCommom.Models;
+
+public class InformacoesComplementares
+{
+    public string? InformacoesAdicionais { get; set; }
+    public string? ObservacoesFisco { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace ERP_PrinterCommom.Models;
+
+public class TagCompany
+{
+    public string Id { get; set; }
+    public string Name { get; set; }
+}

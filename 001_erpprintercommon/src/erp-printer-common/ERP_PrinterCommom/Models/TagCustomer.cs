@@ -1,0 +1,6 @@
+namespace ERP_PrinterCommom.Models;
+
+public class TagCustomer
+{
+    public string Name { get; set; }
+}

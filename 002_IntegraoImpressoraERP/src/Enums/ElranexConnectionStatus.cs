@@ -1,0 +1,10 @@
+namespace ERP_PrintIntegrator.Enums
+{
+    public enum ElranexConnectionStatus
+    {
+        NotConfigured,
+        Connected,
+        Disconnected,
+        Reconnecting
+    }
+}

@@ -1,0 +1,33 @@
+using LiteDB;
+using System;
+using System.IO;
+
+namespace ERP_PrintIntegrator.Services
+{
+    public static class LiteDbService
+    {
+        public static string DatabaseName { get { return "ErpPrintIntegrator.db"; } }
+        private static string DbPath { get { return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + "ERP_PrintIntegrator" + Path.DirectorySeparatorChar + DatabaseName; } }
+
+        public static LiteDatabase GetDb()
+        {
+            string path = DbPath.Replace(DatabaseName, string.Empty);
+            if (!Directory.Exists(path))
+                Directory.CreateDirectory(path);
+            try
+            {
+                return new LiteDatabase($"Filename={DbPath}; Connection=Shared;");
+            }
+            catch (LiteException ex) when (ex.ErrorCode == 103)
+            {
+                File.Delete(DbPath);
+                return new LiteDatabase(DbPath);
+            }
+            catch (Exception ex)
+            {
+                LogsService.Write(ex, "Falha ao iniciar o banco de dados");
+                throw ex;
+            }
+        }
+    }
+}
