@@ -109,13 +109,13 @@ namespace ERP_PrintIntegrator
 
 			GetData();
 
-			if (!Parameters.Type.Any(x => x != InvokeType.None) || Parameters.MustConfig)
+			if (!Parameters.Type.Any(x => x != InvokeType.Unknown) || Parameters.MustConfig)
 			{
 				//Registers protocol
 				RegisterProtocolService.Register(System.Windows.Forms.Application.ExecutablePath.ToString(), AppSettingsService.CustomProtocolName, AppSettingsService.ChromeWhitelistProtocolPath);
 				RegisterProtocolService.RegisterStartupWindows(System.Windows.Forms.Application.ExecutablePath.ToString());
 			}
-			else if(Parameters.Type.Any(x => x != InvokeType.None)) {
+			else if(Parameters.Type.Any(x => x != InvokeType.Unknown)) {
 				if (!InitializeApp()) return;
 
 				if (mustShowWindow) {
@@ -204,13 +204,13 @@ namespace ERP_PrintIntegrator
 			for (var i = 0; i < Parameters.Copies; i++) {
 				foreach (var type in Parameters.Type) {
 					switch (type) {
-						case InvokeType.Order:
-						case InvokeType.Sql:
-						case InvokeType.PreSale:
-						case InvokeType.Electronic:
+						case InvokeType.Nfce:
+						case InvokeType.Cfe:
+						case InvokeType.SalesReceipt:
+						case InvokeType.SimpleBudget:
 							(new PrintOrderService()).Print(type, Parameters.UserId, Parameters.SaleId);
 							break;
-						case InvokeType.Tag:
+						case InvokeType.ProductTag:
 							(new PrintProductTagService(type, Parameters.UserId, Parameters.TagId)).Print();
 							break;
 						case InvokeType.ExpeditionTag:
@@ -219,10 +219,10 @@ namespace ERP_PrintIntegrator
 						case InvokeType.PdvOperation:
 							(new PrintOperationsPDV()).Print(type, Parameters.UserId, Parameters.PdvOperationId);
 							break;
-						case InvokeType.Invoice:
+						case InvokeType.NfeSimplified:
 							(new PrintInvoiceService()).Print(Parameters.UserId, Parameters.NfeId);
 							break;
-						case InvokeType.Couponsexchange:
+						case InvokeType.ExchangeCoupon:
 							(new PrintExchangeCouponService()).Print(type, Parameters.UserId, Parameters.SaleId);
 							break;
 						default:
@@ -347,7 +347,7 @@ namespace ERP_PrintIntegrator
 				return false;
 			}
 
-			return Parameters.Type.Any(x => x != InvokeType.None);
+			return Parameters.Type.Any(x => x != InvokeType.Unknown);
 		}
 
 		private void SetElranexStatus(ElranexConnectionStatus status) {

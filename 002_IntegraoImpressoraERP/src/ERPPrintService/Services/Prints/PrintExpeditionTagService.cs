@@ -185,8 +185,8 @@ namespace ERP_PrintIntegrator.Services.Prints
                 graphics.DrawString($"{expeditionTag.Customer.CompanyName}", fontHeaderTitle, Brushes.White, 35, linePosition - 3);
                 if (expeditionTag.Customer.Address != null)
                 {
-                    graphics.DrawString($"{expeditionTag.Customer.Address.Street}, {expeditionTag.Customer.Address.Number}, {expeditionTag.Customer.Address.Neighborhood}", fontStandardHeaderTitle, Brushes.White, 3, linePosition += 12);
-                    graphics.DrawString($"{expeditionTag.Customer.Address.City} - {expeditionTag.Customer.Address.State}", fontStandardHeaderTitle, Brushes.White, 3, linePosition += 10);
+                    graphics.DrawString($"{expeditionTag.Customer.Address.AddressPublicPlace}, {expeditionTag.Customer.Address.AddressNumber}, {expeditionTag.Customer.Address.AddressNeighbourhood}", fontStandardHeaderTitle, Brushes.White, 3, linePosition += 12);
+                    graphics.DrawString($"{expeditionTag.Customer.Address.AddressCity} - {expeditionTag.Customer.Address.AddressState}", fontStandardHeaderTitle, Brushes.White, 3, linePosition += 10);
                 }
                 else
                 {
@@ -236,8 +236,8 @@ namespace ERP_PrintIntegrator.Services.Prints
                                                         .Replace("<date>", expeditionTag.Date.ToString("dd/MM/yyyy HH:mm:ss"))
                                                         .Replace("<customerCode>", string.IsNullOrEmpty(expeditionTag.Customer.Code) ? string.Empty : " - " + expeditionTag.Customer.Code)
                                                         .Replace("<customerName>", expeditionTag.Customer.CompanyName)
-                                                        .Replace("<customerAddress>", (expeditionTag.Customer.Address != null) ? $"{expeditionTag.Customer.Address.Street}, {expeditionTag.Customer.Address.Number}, {expeditionTag.Customer.Address.Neighborhood}" : string.Empty)
-                                                        .Replace("<customerCity&State>", (expeditionTag.Customer.Address != null) ? $"{expeditionTag.Customer.Address.City} - {expeditionTag.Customer.Address.State.ToUpper()}" : string.Empty)
+                                                        .Replace("<customerAddress>", (expeditionTag.Customer.Address != null) ? $"{expeditionTag.Customer.Address.AddressPublicPlace}, {expeditionTag.Customer.Address.AddressNumber}, {expeditionTag.Customer.Address.AddressNeighbourhood}" : string.Empty)
+                                                        .Replace("<customerCity&State>", (expeditionTag.Customer.Address != null) ? $"{expeditionTag.Customer.Address.AddressCity} - {expeditionTag.Customer.Address.AddressState.ToUpper()}" : string.Empty)
                                                         .Replace("<invoice>", invoiceContent);
                 }
             }

@@ -96,9 +96,9 @@ namespace ERP_PrintIntegrator.Services.Prints
                     $"- CEP : {operation.Issuer.Endereco.Cep}", fontStandard2, Brushes.Black, X, 40, stringFomattCenter);
 
             graphics.DrawString($"COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle, Brushes.Black, X, 75, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? ">>>>>>>>REFORÇO DE CAIXA<<<<<<<<" : ">>>>>>>RETIRADA DE CAIXA<<<<<<<", fontHeaderTitle, Brushes.Black, X, 100, stringFomattCenter);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>>>REFORÇO DE CAIXA<<<<<<<<" : ">>>>>>>RETIRADA DE CAIXA<<<<<<<", fontHeaderTitle, Brushes.Black, X, 100, stringFomattCenter);
             graphics.DrawString($"REALIZADO NO DIA: {operation.Date.ToString("dd/MM/yyyy - HH:mm")}", fontHeaderTitle, Brushes.Black, X, 115, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle, Brushes.Black, 5, 150);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle, Brushes.Black, 5, 150);
             graphics.DrawString(UtilsService.BreakLine(graphics, operation.CashWithdrawalReason, fontStandard2, 430, 10,ref y), fontStandard2, Brushes.Black, 5, 170);
 
             graphics.DrawString($"REALIZADO POR:", fontStandard2, Brushes.Black, 5, 200 + addY);
@@ -107,7 +107,7 @@ namespace ERP_PrintIntegrator.Services.Prints
             graphics.DrawString($"E-MAIL:", fontStandard2, Brushes.Black, 5, 215 + addY);
             graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFomattFar);
 
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
             graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFomattFar);
 
             graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, labelX, 240 + addY, stringFomattFar);
@@ -161,9 +161,9 @@ namespace ERP_PrintIntegrator.Services.Prints
                     + $"- CEP : {operation.Issuer.Endereco.Cep}", fontStandard2, 430, 10, ref y), fontStandard2, Brushes.Black, 70, 40);
 
             graphics.DrawString("COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle80mm, Brushes.Black, X, 75, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? ">>>>>>REFORÇO DE CAIXA<<<<<<" : ">>>>>RETIRADA DE CAIXA<<<<<", fontHeaderTitle80mmBigger, Brushes.Black, X, 100, stringFomattCenter);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>REFORÇO DE CAIXA<<<<<<" : ">>>>>RETIRADA DE CAIXA<<<<<", fontHeaderTitle80mmBigger, Brushes.Black, X, 100, stringFomattCenter);
             graphics.DrawString($"REALIZADO NA DATA:" + operation.Date.ToString("dd/MM/yyyy - HH:mm"), fontHeaderTitle, Brushes.Black, X, 115, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle80mm, Brushes.Black, 5, 150);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle80mm, Brushes.Black, 5, 150);
             graphics.DrawString(UtilsService.BreakLine(graphics, operation.CashWithdrawalReason, fontStandard2, 430, 10, ref y), fontStandard2, Brushes.Black, 5, 170);
 
 
@@ -173,7 +173,7 @@ namespace ERP_PrintIntegrator.Services.Prints
             graphics.DrawString($"E-MAIL:", fontStandard2, Brushes.Black, 5, 215 + addY);
             graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFomattFar);
 
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.Reforco ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
             graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFomattFar);
 
             graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, 5, 240 + addY);

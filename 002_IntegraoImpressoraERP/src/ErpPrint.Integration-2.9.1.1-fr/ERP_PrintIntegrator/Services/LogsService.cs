@@ -45,7 +45,7 @@ namespace ERP_PrintIntegrator.Services
             }
         }
 
-        public static bool Write(Exception e, string text)
+        public static bool Write(Exception e, string text = null)
         {
             string message = text + Environment.NewLine + e.Message + Environment.NewLine + e.InnerException?.Message;
 

@@ -30,7 +30,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                 PrintOrderService.UserId = userId;
                 PrintOrderService.SaleId = saleId;
 
-                LogsService.Write("Imprimindo " + (type == InvokeType.PrintSale ? "Venda" : "NFe") + ": " + PrintOrderService.SaleId);
+                LogsService.Write("Imprimindo " + (type == InvokeType.SalesReceipt ? "Venda" : "NFe") + ": " + PrintOrderService.SaleId);
                 Print(type);
 
                 LogoUrl = string.Empty;
