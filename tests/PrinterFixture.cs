@@ -1,0 +1,98 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using ErpApi;
+using ERP_PrintIntegrator.Services;
+using Xunit;
+
+namespace ERP_PrintIntegrator.Tests
+{
+    /// <summary>
+    /// The ERP stand-in with the sample store, the program's LiteDB in a folder of its own, the pt-BR culture
+    /// that App sets, and the cups-pdf printer "PDF", whose jobs land in ~/PDF.
+    /// </summary>
+    public sealed class PrinterFixture : IDisposable
+    {
+        public const string Printer = "PDF";
+        public const string UserId = "user-1";
+
+        private static readonly string PdfFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+
+        public ErpApiServer Server { get; }
+
+        public PrinterFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "erp-print-tests-" + Guid.NewGuid().ToString("N")));
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-BR");
+            Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture;
+
+            Server = new ErpApiServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "store", "store.json"));
+            Server.Start();
+        }
+
+        public static void UsePrinter(string printSize)
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture;
+            ConfigurationService.Save(Printer, printSize, Printer);
+        }
+
+        /// <summary>Runs a print job and returns the text of the PDF that it printed.</summary>
+        public static string PrintAndRead(Action print)
+        {
+            var before = PdfFiles();
+            print();
+
+            var stopwatch = Stopwatch.StartNew();
+            while (stopwatch.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                var file = PdfFiles().Except(before).FirstOrDefault();
+                if (file != null)
+                {
+                    var length = new FileInfo(file).Length;
+                    Thread.Sleep(500);
+                    if (length > 0 && length == new FileInfo(file).Length)
+                        return PdfText(file);
+                }
+                Thread.Sleep(200);
+            }
+
+            throw new TimeoutException("Nenhum PDF impresso em " + PdfFolder);
+        }
+
+        /// <summary>Runs a job that must fail before printing; returns its exception.</summary>
+        public static Exception FailsWithoutPrinting(Action print)
+        {
+            var before = PdfFiles();
+            var exception = Record.Exception(print);
+            Thread.Sleep(3000);
+            Assert.Empty(PdfFiles().Except(before));
+            return exception;
+        }
+
+        private static string[] PdfFiles() => Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, "*.pdf") : new string[0];
+
+        private static string PdfText(string file)
+        {
+            var process = Process.Start(new ProcessStartInfo("pdftotext", $"\"{file}\" -")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8
+            });
+            var text = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return text;
+        }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    [CollectionDefinition("Impressora", DisableParallelization = true)]
+    public class PrinterCollection : ICollectionFixture<PrinterFixture>
+    {
+    }
+}
