@@ -128,7 +128,7 @@ namespace ERP_PrintIntegrator.Tests
         {
             UsePrinter("58 mm");
 
-            var exception = FailsWithoutPrinting(() => new PrintInvoiceService().Print(UserId, "nfe-1"));
+            var exception = PrintsNothing(() => new PrintInvoiceService().Print(UserId, "nfe-1"));
 
             Assert.Contains("Só é possível imprimir DANFE Simplificada de 80 mm", exception.InnerException.Message);
         }
@@ -166,7 +166,7 @@ namespace ERP_PrintIntegrator.Tests
         {
             UsePrinter("80 mm");
 
-            var exception = FailsWithoutPrinting(() => new PrintOrderService().Print(InvokeType.Nfce, UserId, ""));
+            var exception = PrintsNothing(() => new PrintOrderService().Print(InvokeType.Nfce, UserId, ""));
 
             Assert.StartsWith("Não foi possível imprimir a venda", exception.Message);
         }
@@ -176,7 +176,7 @@ namespace ERP_PrintIntegrator.Tests
         {
             UsePrinter("80 mm");
 
-            var exception = FailsWithoutPrinting(() => new PrintOrderService().Print(InvokeType.Nfce, UserId, "9999"));
+            var exception = PrintsNothing(() => new PrintOrderService().Print(InvokeType.Nfce, UserId, "9999"));
 
             Assert.StartsWith("Falha ao imprimir documento da venda.", exception.Message);
             Assert.Contains("Documento 9999 do usuário user-1 não encontrado", exception.InnerException.Message);

@@ -41,7 +41,10 @@ namespace ERP_PrintIntegrator.Tests
         }
 
         /// <summary>Runs a print job and returns the text of the PDF that it printed.</summary>
-        public static string PrintAndRead(Action print)
+        public static string PrintAndRead(Action print) => PrintAndReadAll(print, 1)[0];
+
+        /// <summary>Runs what prints <paramref name="count"/> PDFs and returns their texts.</summary>
+        public static string[] PrintAndReadAll(Action print, int count)
         {
             var before = PdfFiles();
             print();
@@ -49,22 +52,22 @@ namespace ERP_PrintIntegrator.Tests
             var stopwatch = Stopwatch.StartNew();
             while (stopwatch.Elapsed < TimeSpan.FromSeconds(60))
             {
-                var file = PdfFiles().Except(before).FirstOrDefault();
-                if (file != null)
+                var files = PdfFiles().Except(before).ToArray();
+                if (files.Length >= count)
                 {
-                    var length = new FileInfo(file).Length;
+                    var lengths = files.Select(file => new FileInfo(file).Length).ToArray();
                     Thread.Sleep(500);
-                    if (length > 0 && length == new FileInfo(file).Length)
-                        return PdfText(file);
+                    if (lengths.All(length => length > 0) && lengths.SequenceEqual(files.Select(file => new FileInfo(file).Length)))
+                        return files.Select(PdfText).ToArray();
                 }
                 Thread.Sleep(200);
             }
 
-            throw new TimeoutException("Nenhum PDF impresso em " + PdfFolder);
+            throw new TimeoutException($"Menos de {count} PDF impressos em {PdfFolder}");
         }
 
-        /// <summary>Runs a job that must fail before printing; returns its exception.</summary>
-        public static Exception FailsWithoutPrinting(Action print)
+        /// <summary>Runs what must print nothing; returns its exception, if any.</summary>
+        public static Exception PrintsNothing(Action print)
         {
             var before = PdfFiles();
             var exception = Record.Exception(print);

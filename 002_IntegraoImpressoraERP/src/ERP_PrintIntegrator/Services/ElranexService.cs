@@ -122,7 +122,7 @@ namespace ERP_PrintIntegrator.Services
         {
             var apiService = new ApiService();
 
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/GetUserId?printerId="}{ConfigurationService.Get().Uid}&?userId={ConfigurationService.Get().ElranexUserId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/GetUserId?printerId="}{ConfigurationService.Get().Uid}&userId={ConfigurationService.Get().ElranexUserId}";
             return apiService.Get<string>(url);
         }
 
@@ -140,7 +140,7 @@ namespace ERP_PrintIntegrator.Services
             var apiService = new ApiService();
 
             PrintConfiguration config = ConfigurationService.Get();
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorPrinter?entityId="}{entityId}{"&?userId="}{config.ElranexUserId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorPrinter?entityId="}{entityId}{"&userId="}{config.ElranexUserId}";
             apiService.Delete<string>(url);
         }
 
@@ -148,7 +148,7 @@ namespace ERP_PrintIntegrator.Services
         {
             var apiService = new ApiService();
 
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorQueue?userId="}{ConfigurationService.Get().ElranexUserId}{"&?entityId="}{entityId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorQueue?userId="}{ConfigurationService.Get().ElranexUserId}{"&entityId="}{entityId}";
             apiService.Delete<string>(url);
         }
 
