@@ -22,11 +22,13 @@ namespace ERP_PrintIntegrator.Tests
 
         private static readonly string PdfFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "erp-print-tests-" + Guid.NewGuid().ToString("N"));
+
         public ErpApiServer Server { get; }
 
         public PrinterFixture()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "erp-print-tests-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataFolder);
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-BR");
             Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture;
 
@@ -91,7 +93,11 @@ namespace ERP_PrintIntegrator.Tests
             return text;
         }
 
-        public void Dispose() => Server.Dispose();
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(_dataFolder, true);
+        }
     }
 
     [CollectionDefinition("Impressora", DisableParallelization = true)]

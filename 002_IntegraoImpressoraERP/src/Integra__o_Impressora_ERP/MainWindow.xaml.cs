@@ -48,7 +48,7 @@ namespace ERP_PrintIntegrator
 				SetElranexStatus(ElranexConnectionStatus.Disconnected);
 				InitializeComponent();
 				StartServer();
-				OnConstructWindow(string.Empty);
+				OnConstructWindow(null);
 				ElranexService.InitIntegrationAsync(SetConnectionStatus, RefreshLogs, ClearParameters);
 			}
 			catch (Exception ex)

@@ -21,12 +21,12 @@ namespace ERP_PrintIntegrator.Services
 
         private static Dictionary<string, string> GetParamsDictionary(InvokeParams parameters)
         {
-            return parameters.GetType().GetProperties().ToDictionary(x => x.Name.ToLower(), x => x.GetValue(parameters, null)?.ToString() ?? string.Empty);
+            return parameters.GetType().GetProperties().ToDictionary(x => x.Name.ToLower(), x => x.GetValue(parameters, null) is List<InvokeType> types ? string.Join(",", types.Select(t => (int)t)) : x.GetValue(parameters, null)?.ToString() ?? string.Empty);
         }
 
         public static string GetParamsBase64(InvokeParams parameters)
         {
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(string.Join("&", GetParamsDictionary(parameters).Select(x => $"{x.Key}={x.Value}").ToArray())));
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(string.Join("?", GetParamsDictionary(parameters).Select(x => $"{x.Key}={x.Value}").ToArray())));
         }
 
         public static InvokeParams GetParams(string argument)
@@ -35,7 +35,7 @@ namespace ERP_PrintIntegrator.Services
 
             InvokeParams parameters = new InvokeParams
             {
-                MustConfig = paramsDiciotnary.ContainsKey("MustConfig".ToLower())
+                MustConfig = paramsDiciotnary.TryGetValue("MustConfig".ToLower(), out var mustConfig) && mustConfig != "false"
             };
             if (paramsDiciotnary.ContainsKey("Type".ToLower()))
             {
