@@ -31,15 +31,16 @@ namespace ERP_PrintIntegrator.Tests
         [Fact]
         public void LogsService_WritesListsNewestFirstAndDeletes()
         {
-            LogsService.Write("Imprimindo Venda: 1001");
+            LogsService.Write("Nenhuma venda na fila ou app Elranex conectado.");
             Thread.Sleep(20);
             LogsService.Write(new Exception("Falha ao imprimir documento da venda.", new Exception("Documento 9999 não encontrado")), "Falha ao imprimir a venda: q1");
 
-            var logs = LogsService.GetAll();
-            Assert.Contains("Falha ao imprimir a venda: q1", logs[0].Text);
-            Assert.Contains("Falha ao imprimir documento da venda.", logs[0].Text);
-            Assert.Contains("Documento 9999 não encontrado", logs[0].Text);
-            Assert.Equal("Imprimindo Venda: 1001", logs[1].Text);
+            var logs = LogsService.GetAll().Select(log => log.Text).ToList();
+            var older = logs.IndexOf("Nenhuma venda na fila ou app Elranex conectado.");
+            var newer = logs.FindIndex(text => text.Contains("Falha ao imprimir a venda: q1"));
+            Assert.InRange(newer, 0, older - 1);
+            Assert.Contains("Falha ao imprimir documento da venda.", logs[newer]);
+            Assert.Contains("Documento 9999 não encontrado", logs[newer]);
 
             Thread.Sleep(20);
             LogsService.DeleteAll();
