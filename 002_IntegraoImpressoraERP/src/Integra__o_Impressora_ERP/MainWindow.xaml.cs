@@ -87,6 +87,7 @@ namespace ERP_PrintIntegrator
 		{
 			var arg = Environment.GetCommandLineArgs();
 			Parameters = ParametersService.GetParams(arg.Length > 1 ? (args ?? arg[1]) : args);
+			mustShowWindow = Parameters.ShowWindow;
 
 			if (notifyIcon == null)
 			{
