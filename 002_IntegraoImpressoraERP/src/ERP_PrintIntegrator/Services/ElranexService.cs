@@ -30,7 +30,7 @@ namespace ERP_PrintIntegrator.Services
                 {
                     RefreshLogs();
                     ClearParameters();
-                    if (typeof(SocketException) == ex.InnerException?.GetType() && ((SocketException)ex.InnerException).ErrorCode == (int)SocketError.ConnectionRefused)
+                    if (typeof(SocketException) == ex.GetBaseException()?.GetType() && ((SocketException)ex.GetBaseException()).ErrorCode == (int)SocketError.ConnectionRefused)
                     {
                         Thread.Sleep(60000);
                         if (ConnectionStatus == ElranexConnectionStatus.Disconnected)
