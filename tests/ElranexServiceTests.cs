@@ -96,6 +96,33 @@ namespace ERP_PrintIntegrator.Tests
             }
         }
 
+        [Fact]
+        public void PairedPrinter_KeepsAQueuedSaleThatFailsToPrint()
+        {
+            var uid = ConfigurationService.Get().Uid;
+            var printer = Pair(uid);
+            var queue = (JArray)_fixture.Server.Store["queue"];
+            ConfigurationService.Save("Impressora removida", "80 mm", Printer);
+            lock (_fixture.Server.Store)
+                queue.Add(new JObject { ["Id"] = "q1", ["UserId"] = UserId, ["PrinterId"] = uid, ["SaleId"] = "1001", ["Type"] = 3 });
+
+            try
+            {
+                InitIntegration();
+
+                lock (_fixture.Server.Store) Assert.Single(queue);
+                Assert.Contains(LogsService.GetAll(), log => log.Text.StartsWith("Falha ao imprimir a venda: q1"));
+            }
+            finally
+            {
+                lock (_fixture.Server.Store)
+                {
+                    printer.Remove();
+                    queue.Clear();
+                }
+            }
+        }
+
         private JObject Pair(string uid)
         {
             var printer = new JObject { ["Id"] = "printer-1", ["UserId"] = UserId, ["PrinterId"] = uid };

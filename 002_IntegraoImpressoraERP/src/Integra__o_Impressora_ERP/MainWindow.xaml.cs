@@ -70,10 +70,11 @@ namespace ERP_PrintIntegrator
 
 		public void RefreshLogs()
 		{
-			if (Visibility == Visibility.Visible)
+			Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
 			{
-				Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { GetLogs(); }));
-			}
+				if (Visibility == Visibility.Visible)
+					GetLogs();
+			}));
 		}
 
 		private static bool IsAdministrator()
@@ -227,7 +228,7 @@ namespace ERP_PrintIntegrator
 							(new PrintExchangeCouponService()).Print(type, Parameters.UserId, Parameters.SaleId);
 							break;
 						default:
-							return;
+							break;
 					}
 				}
 			}
@@ -259,12 +260,25 @@ namespace ERP_PrintIntegrator
 
 		private void ReopenApp()
 		{
-			Process.Start(new ProcessStartInfo()
+			try
 			{
-				FileName = System.Windows.Forms.Application.ExecutablePath.ToString(),
-				Arguments = ParametersService.GetParamsBase64(Parameters),
-				UseShellExecute = true
-			});
+				Process.Start(new ProcessStartInfo()
+				{
+					FileName = System.Windows.Forms.Application.ExecutablePath.ToString(),
+					Arguments = ParametersService.GetParamsBase64(Parameters),
+					UseShellExecute = true,
+					Verb = "runas"
+				});
+			}
+			catch (Win32Exception ex)
+			{
+				LogsService.Write(ex, "Falha ao reiniciar o aplicativo como Administrador");
+				return;
+			}
+
+			// the new instance hands its request to a running one: this one must be gone
+			notifyIcon?.Dispose();
+			Environment.Exit(0);
 		}
 
 		/// <summary>
@@ -289,7 +303,7 @@ namespace ERP_PrintIntegrator
 					Format = BarcodeFormat.QR_CODE
 				};
 
-				var qrCode = new Bitmap(codeWriter.Write(text));
+				using var qrCode = codeWriter.Write(text);
 
 				using (MemoryStream memory = new MemoryStream())
 				{

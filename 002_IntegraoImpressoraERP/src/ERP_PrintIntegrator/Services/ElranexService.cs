@@ -28,16 +28,14 @@ namespace ERP_PrintIntegrator.Services
                 }
                 catch (Exception ex)
                 {
+                    if (!(typeof(SocketException) == ex.GetBaseException()?.GetType() && ((SocketException)ex.GetBaseException()).ErrorCode == (int)SocketError.ConnectionRefused))
+                    {
+                        LogsService.Write(ex, "Falha na integração com o app Elranex");
+                    }
                     RefreshLogs();
                     ClearParameters();
-                    if (typeof(SocketException) == ex.GetBaseException()?.GetType() && ((SocketException)ex.GetBaseException()).ErrorCode == (int)SocketError.ConnectionRefused)
-                    {
-                        Thread.Sleep(60000);
-                        if (ConnectionStatus == ElranexConnectionStatus.Disconnected)
-                        {
-                            InitIntegrationAsync(SetConnectionStatus, RefreshLogs, ClearParameters);
-                        }
-                    }
+                    Thread.Sleep(60000);
+                    InitIntegrationAsync(SetConnectionStatus, RefreshLogs, ClearParameters);
                 }
             });
             thread.Start();
@@ -164,8 +162,8 @@ namespace ERP_PrintIntegrator.Services
             {
                 try
                 {
-                    RemoveQueue(sale.Id);
                     new PrintOrderService().Print(sale.Type, config.ElranexUserId, sale.SaleId);
+                    RemoveQueue(sale.Id);
                 }
                 catch (Exception ex)
                 {

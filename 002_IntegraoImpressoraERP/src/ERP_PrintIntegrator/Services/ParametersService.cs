@@ -26,7 +26,7 @@ namespace ERP_PrintIntegrator.Services
 
         public static string GetParamsBase64(InvokeParams parameters)
         {
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(string.Join("?", GetParamsDictionary(parameters).Select(x => $"{x.Key}={x.Value}").ToArray())));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Join("?", GetParamsDictionary(parameters).Select(x => $"{x.Key}={x.Value}").ToArray())));
         }
 
         public static InvokeParams GetParams(string argument)

@@ -15,10 +15,12 @@ namespace ERP_PrintIntegrator.Services
                 sKey = Registry.CurrentUser.CreateSubKey(sKeyPath);
                 sKey.SetValue(string.Empty, $"URL: {customProtocolName} Protocol");
                 sKey.SetValue("URL Protocol", string.Empty);
-                sKey.CreateSubKey(@"shell\open\command");
+                sKey.CreateSubKey(@"shell\open\command").Close();
             }
 
+            var parentKey = sKey;
             sKey = sKey.OpenSubKey(@"shell\open\command", true);
+            parentKey.Close();
             sKey.SetValue(string.Empty, $"{path} %1");
             sKey.Close();
             RegisterWhitelistChromeProtocol(chromeWhitelistProtocolPath, customProtocolName);
@@ -55,6 +57,7 @@ namespace ERP_PrintIntegrator.Services
 
             string name = key.GetValue("ERP Integraçao Impressora")?.ToString();
             key.SetValue("ERP Integraçao Impressora", $"{path} c2hvd1dpbmRvdz1mYWxzZQ==");
+            key.Close();
         }
     }
 }

@@ -72,6 +72,7 @@ namespace ERP_PrintIntegrator.Services
                     {
                         PrintMultipleSales();
                     }
+                    myHub.On<T>(listeningMethod, result => onReceiveResponse(connection, result));
                     myHub.Invoke<string>("InitWatcher", sendingMethod, userId).ContinueWith(task1 =>
                     {
                         if (task1.IsFaulted)
@@ -83,7 +84,6 @@ namespace ERP_PrintIntegrator.Services
                             Console.WriteLine(task1.Result);
                         }
                     });
-                    myHub.On<T>(listeningMethod, result => onReceiveResponse(connection, result));
                 }
             }).Wait();
         }

@@ -243,7 +243,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             }
 
             var file = Path.GetTempPath() + Guid.NewGuid().ToString() + ".prn";
-            File.WriteAllText(file, tagContent);
 
             var printer = FindPrinter(config.TagPrinterName.Replace(@"\", @"\\"));
             var observer = new ManagementOperationObserver();
@@ -265,10 +264,17 @@ namespace ERP_PrintIntegrator.Services.Prints
             var serverName = printerFound.Properties["ServerName"].Value?.ToString() ?? @"\\localhost";
             var arguments = string.Format("/C type \"{0}\" >> {1}\\\"{2}\"", file, serverName, shareName);
 
-            var processExecution = System.Diagnostics.Process.Start("cmd.exe", arguments);
-            processExecution.WaitForExit();
-            if (File.Exists(file))
-                File.Delete(file);
+            File.WriteAllText(file, tagContent);
+            try
+            {
+                using var processExecution = System.Diagnostics.Process.Start("cmd.exe", arguments);
+                processExecution.WaitForExit();
+            }
+            finally
+            {
+                if (File.Exists(file))
+                    File.Delete(file);
+            }
         }
 
         private void NewObject(object sender, ObjectReadyEventArgs obj)

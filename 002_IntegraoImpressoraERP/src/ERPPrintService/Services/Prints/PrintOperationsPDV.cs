@@ -44,7 +44,7 @@ namespace ERP_PrintIntegrator.Services.Prints
 
         private void PrintProcess(InvokeType type)
         {
-            var printDocument = new PrintDocument();
+            using var printDocument = new PrintDocument();
             var config = GetConfiguration();
             printDocument.PrintPage += new PrintPageEventHandler(PrintDocument(config, type).Invoke);
             printDocument.PrinterSettings.PrinterName = config.PrinterName;
@@ -121,12 +121,12 @@ namespace ERP_PrintIntegrator.Services.Prints
         {
             var operation = GetOperationToPrint();
 
-            Font fontStandard2 = new Font(FontFamily.GenericSansSerif, 7f, System.Drawing.FontStyle.Regular);
-            Font fontStandard = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Regular);
-            Font fontHeaderTitle = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Bold);
+            using Font fontStandard2 = new Font(FontFamily.GenericSansSerif, 7f, System.Drawing.FontStyle.Regular);
+            using Font fontStandard = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Regular);
+            using Font fontHeaderTitle = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Bold);
 
-            Font fontHeaderTitle80mm = new Font(FontFamily.GenericSansSerif, 8f, System.Drawing.FontStyle.Bold);
-            Font fontHeaderTitle80mmBigger = new Font(FontFamily.GenericSansSerif, 9f, System.Drawing.FontStyle.Bold);
+            using Font fontHeaderTitle80mm = new Font(FontFamily.GenericSansSerif, 8f, System.Drawing.FontStyle.Bold);
+            using Font fontHeaderTitle80mmBigger = new Font(FontFamily.GenericSansSerif, 9f, System.Drawing.FontStyle.Bold);
 
             StringFormat stringFomattCenter = new StringFormat
             {
@@ -148,8 +148,9 @@ namespace ERP_PrintIntegrator.Services.Prints
             if (logo != null && logo.Length != 0)
             {
                 using (MemoryStream mem = new MemoryStream(logo))
+                using (Image image = Image.FromStream(mem))
                 {
-                    graphics.DrawImage(Image.FromStream(mem), 5, 5, 60, 60);
+                    graphics.DrawImage(image, 5, 5, 60, 60);
                 }
             }
 

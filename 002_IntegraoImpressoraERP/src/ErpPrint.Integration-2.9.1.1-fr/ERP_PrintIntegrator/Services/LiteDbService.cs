@@ -7,6 +7,8 @@ namespace ERP_PrintIntegrator.Services
     public static class LiteDbService
     {
         public static string DatabaseName { get { return "ErpPrintIntegrator.db"; } }
+        [ThreadStatic]
+        private static bool _writingFailure;
         private static string DbPath { get { return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + "ERP_PrintIntegrator" + Path.DirectorySeparatorChar + DatabaseName; } }
 
         public static LiteDatabase GetDb()
@@ -21,11 +23,20 @@ namespace ERP_PrintIntegrator.Services
             catch (LiteException ex) when (ex.ErrorCode == 103)
             {
                 File.Delete(DbPath);
-                return new LiteDatabase(DbPath);
+                return new LiteDatabase($"Filename={DbPath}; Connection=Shared;");
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!_writingFailure)
             {
-                LogsService.Write(ex, "Falha ao iniciar o banco de dados");
+                // the log is kept in this same database: a failure while writing it is not logged again
+                _writingFailure = true;
+                try
+                {
+                    LogsService.Write(ex, "Falha ao iniciar o banco de dados");
+                }
+                finally
+                {
+                    _writingFailure = false;
+                }
                 throw ex;
             }
         }

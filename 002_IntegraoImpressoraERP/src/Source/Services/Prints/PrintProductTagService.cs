@@ -56,7 +56,7 @@ namespace ERP_PrintIntegrator.Services.Prints
 
         public int PriceSize { get; private set; }
 
-        private readonly string _ProductTagTemplateStart = "\u0002m\r\n\u0002M3000\r\n\u0002c<PaperHeigh>\r\n\u0002f330\r\n\u0002L\r\nH10\r\nD11\r\nSE\r\nPD\r\nR0000\r\nz\r\n";
+        private readonly string _ProductTagTemplateStart = "\u0002m\r\n\u0002M3000\r\n\u0002c<PrintHeight>\r\n\u0002f330\r\n\u0002L\r\nH10\r\nD11\r\nSE\r\nPD\r\nR0000\r\nz\r\n";
 
         private readonly string _ProductTagTemplateEnd = "Q0001\r\nE\r\n\u0002Q";
 
@@ -65,6 +65,8 @@ namespace ERP_PrintIntegrator.Services.Prints
         private readonly string _ProductTagTemplatePPLBEnd = "P1\r\n";
 
         private string _ProductTagFinal = string.Empty;
+
+        private int _PrintedTags;
 
         public PrintProductTagService(InvokeType type, string userId, string tagId)
         {
@@ -85,7 +87,7 @@ namespace ERP_PrintIntegrator.Services.Prints
             {
                 LogsService.Write($"Imprimindo Etiqueta de Produtos: {this.TagId}");
 
-                var printDocument = new PrintDocument();
+                using var printDocument = new PrintDocument();
 
                 PrintConfiguration config = ConfigurationService.Get();
 
@@ -115,12 +117,12 @@ namespace ERP_PrintIntegrator.Services.Prints
 
         private void Printpdf()
         {
-            var printDocument = new PrintDocument();
+            using var printDocument = new PrintDocument();
             PrintConfiguration config = ConfigurationService.Get();
 
             this.Tag = this.GetTag();
 
-            printDocument.PrintPage += (sender, args) => { this.Print(args.Graphics); };
+            printDocument.PrintPage += (sender, args) => { args.HasMorePages = this.Print(args.Graphics); };
 
             printDocument.PrinterSettings.PrinterName = config.TagPrinterName;
 
@@ -279,7 +281,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             barcodeFontSize = 53;
                             barcodeRotation = borderX + ((this.PrintWidth - 480) <= 0
                                                   ? 0
-                                                  : (this.PrintWidth - 470) / 2);
+                                                  : (this.PrintWidth - 480) / 2);
 
                             rowMarginTop -= 30;
                         }
@@ -420,13 +422,11 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             string path = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + ".prn";
 
-            System.IO.File.WriteAllText(path, pplString);
-
             PrintConfiguration config = ConfigurationService.Get();
 
             var query = $"SELECT * FROM Win32_Printer WHERE Name = '{config.TagPrinterName.Replace("\\", "\\\\").Replace("'", "\\'")}'";
 
-            var searcher = new ManagementObjectSearcher(query);
+            using var searcher = new ManagementObjectSearcher(query);
             var objPrinter = searcher.Get().Cast<ManagementObject>().ElementAt(0);
 
             var shared = bool.Parse(objPrinter.Properties["Shared"].Value?.ToString() ?? "false");
@@ -446,13 +446,20 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             var arguments = $@"/C type ""{path}"" >> {serverName}\""{prnRemoteName}""";
 
-            var printProcess = System.Diagnostics.Process.Start("CMD.exe", arguments);
+            System.IO.File.WriteAllText(path, pplString);
 
-            printProcess.WaitForExit();
-
-            if (File.Exists(path))
+            try
             {
-                File.Delete(path);
+                using var printProcess = System.Diagnostics.Process.Start("CMD.exe", arguments);
+
+                printProcess.WaitForExit();
+            }
+            finally
+            {
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
             }
         }
 
@@ -694,7 +701,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                                 this._ProductTagFinal +=
                                     $"A{rowMarginLeft},{rowMarginTop},0,1,{this.FontSize},{this.FontSize},N,\"{UtilsService.SimpleEscapeText(product.Name.Substring(0, 17))}\"\r\n";
 
-                                if (rowMarginTop > nameOrCodeHeight)
+                                if ((this.PrintHeight - rowMarginTop - nameOrCodeHeight) > nameOrCodeHeight)
                                 {
                                     rowMarginTop += nameOrCodeHeight;
 
@@ -703,7 +710,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                                         this._ProductTagFinal +=
                                             $"A{rowMarginLeft},{rowMarginTop},0,1,{this.FontSize},{this.FontSize},N,\"{UtilsService.SimpleEscapeText(product.Name.Substring(17, 17))}\"\r\n";
 
-                                        if (rowMarginTop > nameOrCodeHeight)
+                                        if ((this.PrintHeight - rowMarginTop - nameOrCodeHeight) > nameOrCodeHeight)
                                         {
                                             rowMarginTop += nameOrCodeHeight;
 
@@ -732,7 +739,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                                 this._ProductTagFinal +=
                                     $"A{rowMarginLeft},{rowMarginTop},0,1,{this.FontSize},{this.FontSize},N,\"{UtilsService.SimpleEscapeText(product.Name.Substring(0, 25))}\"\r\n";
 
-                                if (rowMarginTop > nameOrCodeHeight)
+                                if ((this.PrintHeight - rowMarginTop - nameOrCodeHeight) > nameOrCodeHeight)
                                 {
                                     rowMarginTop += nameOrCodeHeight;
 
@@ -833,7 +840,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         this._ProductTagFinal +=
                             $"X{borderX},{borderY},3,{borderX2},{borderY2}\r\n";
 
-                        borderX += this.PrintWidthBorda + this.HorizontalSpace - 4;
+                        borderX += this.PrintWidthBorda + this.HorizontalSpace + 4;
 
                         borderX2 = borderX + this.PrintWidthBorda - 8;
                     }
@@ -851,13 +858,11 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             string path = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + ".prn";
 
-            System.IO.File.WriteAllText(path, pplString);
-
             PrintConfiguration config = ConfigurationService.Get();
 
             var query = $"SELECT * FROM Win32_Printer WHERE Name = '{config.TagPrinterName.Replace("\\", "\\\\").Replace("'", "\\'")}'";
 
-            var searcher = new ManagementObjectSearcher(query);
+            using var searcher = new ManagementObjectSearcher(query);
             var objPrinter = searcher.Get().Cast<ManagementObject>().ElementAt(0);
 
             var shared = bool.Parse(objPrinter.Properties["Shared"].Value?.ToString() ?? "false");
@@ -877,17 +882,25 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             var arguments = $@"/C type ""{path}"" >> {serverName}\""{prnRemoteName}""";
 
-            var printProcess = System.Diagnostics.Process.Start("CMD.exe", arguments);
+            System.IO.File.WriteAllText(path, pplString);
 
-            printProcess.WaitForExit();
-
-            if (File.Exists(path))
+            try
             {
-                File.Delete(path);
+                using var printProcess = System.Diagnostics.Process.Start("CMD.exe", arguments);
+
+                printProcess.WaitForExit();
+            }
+            finally
+            {
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
             }
         }
 
-        private void Print(Graphics graphics)
+        /// <returns>Whether tags are left for another page.</returns>
+        private bool Print(Graphics graphics)
         {
             //Convert CM to PX
             this.PaperWidth = UnitConversionService.CmToPx(this.Tag.Pattern.PaperWidth);
@@ -905,11 +918,11 @@ namespace ERP_PrintIntegrator.Services.Prints
             this.MarginLeft = UnitConversionService.CmToPx(this.Tag.Pattern.MarginLeft) +
                               (this.Tag.ShowBorder ? 5 : 0);
 
-            var pen = new Pen(Color.Black, 1) { DashPattern = new[] { 2.0f, 2.0f } };
-            var font = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
-            var variableStringFont = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Regular);
-            var variableValueFont = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Bold);
-            var variableFormat = new StringFormat
+            using var pen = new Pen(Color.Black, 1) { DashPattern = new[] { 2.0f, 2.0f } };
+            using var font = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
+            using var variableStringFont = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Regular);
+            using var variableValueFont = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Bold);
+            using var variableFormat = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 Trimming = StringTrimming.EllipsisWord
@@ -924,17 +937,31 @@ namespace ERP_PrintIntegrator.Services.Prints
             var itemCounter = 1;
             var borderX = 0;
             var lineTopOnLastItem = 0;
+            var tagIndex = 0;
 
             foreach (var product in this.Tag.Products)
             {
                 for (var i = 0; i < product.Amount; i++)
                 {
+                    //Tags printed on the pages before
+                    if (tagIndex++ < this._PrintedTags)
+                    {
+                        continue;
+                    }
+
                     if (itemCounter == 1)
                     {
                         borderX = this.MarginLeft;
 
                         if (counter > 0)
                         {
+                            //The row does not fit on this page: the next page starts with it
+                            if (marginTopOffset + this.VerticalSpace + this.PrintHeight > this.PaperHeight)
+                            {
+                                this._PrintedTags += counter;
+                                return true;
+                            }
+
                             marginTopOffset += this.VerticalSpace;
                         }
                     }
@@ -965,7 +992,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     //Print Barcode
                     if (this.Tag.ShowBarcode)
                     {
-                        Bitmap ean13 = BarcodeService.GenerateEan13Img(product.Barcode);
+                        using Bitmap ean13 = BarcodeService.GenerateEan13Img(product.Barcode);
 
                         var eanNumbersHeight = ean13.Height / 6;
 
@@ -981,7 +1008,7 @@ namespace ERP_PrintIntegrator.Services.Prints
 
                             marginTopOffset += barcodeHeight;
 
-                            graphics.FillRectangle(new SolidBrush(Color.White),
+                            graphics.FillRectangle(Brushes.White,
                                 borderX - (int) (ean13.Width * 0.08),
                                 marginTopOffset - eanNumbersHeight,
                                 this.PrintWidth + (int) (ean13.Width * 0.05), eanNumbersHeight);
@@ -996,7 +1023,7 @@ namespace ERP_PrintIntegrator.Services.Prints
 
                             marginTopOffset += barcodeHeight;
 
-                            graphics.FillRectangle(new SolidBrush(Color.White),
+                            graphics.FillRectangle(Brushes.White,
                                 borderX - (int) (ean13.Width * 0.08),
                                 marginTopOffset - eanNumbersHeight,
                                 this.PrintWidth + (int) (ean13.Width * 0.05), eanNumbersHeight);
@@ -1112,6 +1139,8 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             font.Dispose();
             variableValueFont.Dispose();
+            this._PrintedTags = 0;
+            return false;
         }
 
         private ProductTagResponse GetTag()
