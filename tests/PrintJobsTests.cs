@@ -1,5 +1,9 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using ERP_PrinterCommom.Enums;
 using ERP_PrintIntegrator.Services.Prints;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static ERP_PrintIntegrator.Tests.PrinterFixture;
 
@@ -9,6 +13,29 @@ namespace ERP_PrintIntegrator.Tests
     [Collection("Impressora")]
     public class PrintJobsTests
     {
+        private readonly PrinterFixture _fixture;
+
+        public PrintJobsTests(PrinterFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        /// <summary>Runs <paramref name="test"/> with a document of the store changed, then puts it back.</summary>
+        private T WithDocument<T>(string route, string id, Action<JObject> change, Func<T> test)
+        {
+            var documents = (JObject)_fixture.Server.Store["users"][UserId][route];
+            var original = documents[id].DeepClone();
+            lock (_fixture.Server.Store) change((JObject)documents[id]);
+            try
+            {
+                return test();
+            }
+            finally
+            {
+                lock (_fixture.Server.Store) documents[id] = original;
+            }
+        }
+
         [Fact]
         public void Nfce80mm()
         {
@@ -37,6 +64,42 @@ namespace ERP_PrintIntegrator.Tests
             Assert.DoesNotContain("Código", text);
             Assert.Contains("NFC-e Número 5123 Série 1", text);
             Assert.Contains("R$ 59,80", text);
+        }
+
+        [Theory]
+        [InlineData("80 mm", "Trocas em ate 30 dias somente com o cupom impresso e as etiquetas", "Retire seu pedido na loja do Shopping Norte de segunda a sabado")]
+        [InlineData("58 mm", "Trocas em ate 30 dias com esta nota e as etiquetas", "Retire o pedido da Rua Bahia de segunda a sabado")]
+        public void Nfce_AdditionalInformation_KeepsEveryWord(string size, string lineOfExactlyTheLimit, string lineWhoseLastWordIsRepeated)
+        {
+            UsePrinter(size);
+            var info = $"{lineOfExactlyTheLimit}|{lineWhoseLastWordIsRepeated}|Acompanhe em https://loja.exemplo.com.br/pedidos/acompanhar/000123456789 obrigado";
+
+            var text = WithDocument("GetNfce", "1001", nfce => nfce["Info"]["InformacoesAdicionais"] = info,
+                () => PrintAndRead(() => new PrintOrderService().Print(InvokeType.Nfce, UserId, "1001")));
+
+            var printed = Regex.Replace(text, @"\s+", " ");
+            Assert.Contains(lineOfExactlyTheLimit, printed);
+            Assert.Contains(lineWhoseLastWordIsRepeated, printed);
+            Assert.Contains("Acompanhe em https://loja.exemplo.com.br", printed);
+            Assert.Contains("obrigado", printed);
+        }
+
+        [Theory]
+        [InlineData(InvokeType.Nfce, "58 mm", "GetNfce", "1001", "MARIA DA SILVA")]
+        [InlineData(InvokeType.SalesReceipt, "80 mm", "GetSale", "1001", "MARIA DA SILVA")]
+        [InlineData(InvokeType.SimpleBudget, "80 mm", "GetSale", "1002", "COMERCIAL ALVORADA LTDA")]
+        public void CustomerWithoutAddress_AndSaleWithoutPaymentList_ArePrinted(InvokeType type, string size, string route, string saleId, string customer)
+        {
+            UsePrinter(size);
+
+            var text = WithDocument(route, saleId, document =>
+                {
+                    ((JObject)document["Consumidor"]).Remove("Endereco");
+                    document.Remove("Pagamentos");
+                },
+                () => PrintAndRead(() => new PrintOrderService().Print(type, UserId, saleId)));
+
+            Assert.Contains(customer, text);
         }
 
         [Fact]
@@ -144,6 +207,20 @@ namespace ERP_PrintIntegrator.Tests
             Assert.Contains("Código: 790", text);
             Assert.Contains("CAFE TORRADO 500G", text);
             Assert.Contains("Valor: R$ 19,90", text);
+        }
+
+        [Fact]
+        public void ProductTags_MoreThanAPage_GoOnTheNextPage()
+        {
+            UsePrinter("80 mm");
+
+            // three tags a row and a row a page: 2 + 4 tags take two pages
+            var text = WithDocument("GetProductTag", "tag-1", tag => tag["Products"][1]["Amount"] = 4,
+                () => PrintAndRead(() => new PrintProductTagService(InvokeType.ProductTag, UserId, "tag-1").Print()));
+
+            Assert.Equal(2, text.Split('\f').Count(page => page.Trim().Length > 0));
+            Assert.Equal(4, Regex.Matches(text, "Código: 790").Count);
+            Assert.Equal(2, Regex.Matches(text, "Código: 789").Count);
         }
 
         [Fact]

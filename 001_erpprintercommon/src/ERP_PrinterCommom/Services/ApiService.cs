@@ -93,7 +93,7 @@ namespace ERP_PrinterCommom.Services
         {
             var response = SendRequest<T>(url, method, body, headers);
 
-            if ((response is string) && IsValidJson(response as string))
+            if ((response is string) && IsValidJson(response as string) && !(typeof(T) == typeof(string) && JToken.Parse(response as string) is JContainer))
                 return JsonConvert.DeserializeObject<T>(response as string, _serializerSettings);
 
             return (T)response;
@@ -148,7 +148,7 @@ namespace ERP_PrinterCommom.Services
         {
             try
             {
-                var httpResponse = ex.Response as HttpWebResponse;
+                using var httpResponse = ex.Response as HttpWebResponse;
                 if (httpResponse == null) return null;
                 var postData = JsonConvert.DeserializeObject(new StreamReader(httpResponse.GetResponseStream())?.ReadToEnd());
                 if (postData == null) return null;

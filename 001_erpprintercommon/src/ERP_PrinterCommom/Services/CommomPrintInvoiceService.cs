@@ -17,7 +17,7 @@ namespace ERP_PrinterCommom.Services
 
         public void Print()
         {
-            var pd = new PrintDocument();
+            using var pd = new PrintDocument();
 
             var config = GetConfiguration();
 
@@ -54,29 +54,29 @@ namespace ERP_PrinterCommom.Services
                 return value;
             }
 
-            Font printFntArialRegular = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
-            Font fntArialRegularPequena = new Font(FontFamily.GenericSansSerif, 5, FontStyle.Regular);
-            Font fntArialRegularMedia = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Regular);
-            Font fntArialRegularGrande = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular);
-            Font printFntArialBold = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Bold);
-            Font fntArialBoldMedia = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Bold);
-            Font fntArialBoldMaior = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Bold);
+            using Font printFntArialRegular = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
+            using Font fntArialRegularPequena = new Font(FontFamily.GenericSansSerif, 5, FontStyle.Regular);
+            using Font fntArialRegularMedia = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Regular);
+            using Font fntArialRegularGrande = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular);
+            using Font printFntArialBold = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Bold);
+            using Font fntArialBoldMedia = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Bold);
+            using Font fntArialBoldMaior = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Bold);
             var width = 142;
             var paperWidth = 284;
             var linesQtd = 0;
-            var linePen = new Pen(Color.Black, 1);
-            var centerLineFormat = new StringFormat
+            using var linePen = new Pen(Color.Black, 1);
+            using var centerLineFormat = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 Trimming = StringTrimming.EllipsisWord
             };
 
-            var endLineFormat = new StringFormat
+            using var endLineFormat = new StringFormat
             {
                 Alignment = StringAlignment.Far,
             };
 
-            var beginLineFormat = new StringFormat
+            using var beginLineFormat = new StringFormat
             {
                 Alignment = StringAlignment.Near,
             };
@@ -86,7 +86,9 @@ namespace ERP_PrinterCommom.Services
             byte[] bytes = Convert.FromBase64String(data.BarCodeUrl);
             if (bytes != null && bytes.Length > 0)
             { 
-                graphics.DrawImage(Image.FromStream(new MemoryStream(bytes)), 5, 20, 275, 60);
+                using (var stream = new MemoryStream(bytes))
+                using (var barcode = Image.FromStream(stream))
+                    graphics.DrawImage(barcode, 5, 20, 275, 60);
             }
 
             var startLine = 90;
@@ -139,7 +141,7 @@ namespace ERP_PrinterCommom.Services
 
             foreach (var item in data.Products)
             {
-                graphics.DrawString("0" + (itemCount++), printFntArialRegular, Brushes.Black, 5, startLine += lineToAdd);//Colunex
+                graphics.DrawString((itemCount++).ToString("00"), printFntArialRegular, Brushes.Black, 5, startLine += lineToAdd);//Colunex
                 graphics.DrawString(item.ProdCod, printFntArialRegular, Brushes.Black, 57, startLine, centerLineFormat);//Colunex
                 graphics.DrawString(UtilsService.BreakLine(graphics, item.ProdDesc, printFntArialRegular, 180, 10, ref linesQtd), printFntArialRegular, Brushes.Black, 185, startLine, centerLineFormat);//Colunex
 

@@ -27,7 +27,7 @@ namespace ERP_PrinterCommom.Services
 
         public void Print (InvokeType type)
         {
-            PrintDocument doc = new PrintDocument();
+            using PrintDocument doc = new PrintDocument();
             var config = GetConfiguration();
             doc.PrintPage += new PrintPageEventHandler(PrintDocument(config, type).Invoke);
 
@@ -98,7 +98,7 @@ namespace ERP_PrinterCommom.Services
             var image = GetCompanyLogo();
             if (image != null && image.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(image)), 5, 5, 60, 60);
+                using (var picture = Image.FromStream(new MemoryStream(image))) graphics.DrawImage(picture, 5, 5, 60, 60);
             }
 
             graphics.DrawString(nfce.Emitente.RazaoSocial.ToUpper(), regular6, Brushes.Black, 70, 10);
@@ -197,14 +197,13 @@ namespace ERP_PrinterCommom.Services
                         for (int i = 0; i < abc.Split(' ').ToList().Count(); i++)
                         {
                             string otherString = abc.Split(' ')[i];
-                            if (totalchar < 55)
+                            if (totalchar == 0 || totalchar + otherString.Length < 55)
                             {
                                 textFinal += totalchar == 0 ? otherString : " " + otherString;
                                 totalchar += totalchar == 0 ? otherString.Length : otherString.Length + 1;
                             }
-                            if (totalchar > 55)
+                            else
                             {
-                                textFinal = textFinal.Replace(otherString, "");
                                 result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
@@ -264,7 +263,7 @@ namespace ERP_PrinterCommom.Services
             var qrCode = GetQrcode();
             if (qrCode != null && qrCode.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(qrCode)), 80, 345 + height, 120, 120);
+                using (var picture = Image.FromStream(new MemoryStream(qrCode))) graphics.DrawImage(picture, 80, 345 + height, 120, 120);
             }
 
             graphics.DrawString($"Protocolo de Autorização: {nfce.NumeroProtocolo} {nfce.DataStatus:dd/MM/yyyy HH:mm:ss}", regular5, Brushes.Black, horizontalCenterPosition, 465 + height, centerStringFormat);
@@ -424,14 +423,13 @@ namespace ERP_PrinterCommom.Services
                         for (int i = 0; i < abc.Split(' ').ToList().Count(); i++)
                         {
                             string otherString = abc.Split(' ')[i];
-                            if (totalchar < 40)
+                            if (totalchar == 0 || totalchar + otherString.Length < 40)
                             {
                                 textFinal += totalchar == 0 ? otherString : " " + otherString;
                                 totalchar += totalchar == 0 ? otherString.Length : otherString.Length + 1;
                             }
-                            if (totalchar > 40)
+                            else
                             {
-                                textFinal = textFinal.Replace(otherString, "");
                                 result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
@@ -473,7 +471,8 @@ namespace ERP_PrinterCommom.Services
                 graphics.DrawString(UtilsService.BreakLine(graphics, $"CNPJ/CPF/ID Estrangeiro - {nfce.Consumidor.Cnpj} {nfce.Consumidor.RazaoSocial}", regular, 203, 10, ref sizeBreakLine), regular, Brushes.Black, horizontalCenterPosition, 355 + height, centerStringFormat);
                 height += sizeBreakLine;
                 sizeBreakLine = 0;
-                graphics.DrawString(UtilsService.BreakLine(graphics, $"{nfce.Consumidor.Endereco.Logradouro}, {nfce.Consumidor.Endereco.Numero}, {nfce.Consumidor.Endereco.Bairro}, {nfce.Consumidor.Endereco.Municipio}/{nfce.Consumidor.Endereco.Uf?.ToUpper()} - {nfce.Consumidor.Endereco.Cep}", regular, 203, 10, ref sizeBreakLine), regular, Brushes.Black, horizontalCenterPosition, 370 + height, centerStringFormat);
+                if (nfce.Consumidor.Endereco != null)
+                    graphics.DrawString(UtilsService.BreakLine(graphics, $"{nfce.Consumidor.Endereco.Logradouro}, {nfce.Consumidor.Endereco.Numero}, {nfce.Consumidor.Endereco.Bairro}, {nfce.Consumidor.Endereco.Municipio}/{nfce.Consumidor.Endereco.Uf?.ToUpper()} - {nfce.Consumidor.Endereco.Cep}", regular, 203, 10, ref sizeBreakLine), regular, Brushes.Black, horizontalCenterPosition, 370 + height, centerStringFormat);
                 height += sizeBreakLine;
             }
 
@@ -488,7 +487,7 @@ namespace ERP_PrinterCommom.Services
             var qrCode = GetQrcode();
             if (qrCode != null && qrCode.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(qrCode)), 41, 355 + height, 120, 120);
+                using (var picture = Image.FromStream(new MemoryStream(qrCode))) graphics.DrawImage(picture, 41, 355 + height, 120, 120);
             }
 
             graphics.DrawString($"Protocolo de Autorização: {nfce.NumeroProtocolo}\n{nfce.DataStatus:dd/MM/yyyy HH:mm:ss}", regular5, Brushes.Black, horizontalCenterPosition, 475 + height, centerStringFormat);
@@ -547,7 +546,7 @@ namespace ERP_PrinterCommom.Services
             var image = GetCompanyLogo();
             if (image != null && image.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(image)), 5, 5, 60, 60);
+                using (var picture = Image.FromStream(new MemoryStream(image))) graphics.DrawImage(picture, 5, 5, 60, 60);
             }
 
             graphics.DrawString($"{simpleSale.Emitente.RazaoSocial.ToUpper()}", regular6, Brushes.Black, 70, 10);
@@ -561,7 +560,7 @@ namespace ERP_PrinterCommom.Services
             graphics.DrawString("CUPOM DE TROCA", italicBold, Brushes.Black, horizontalCenterPosition, 75 + height, centerStringFormat);
             graphics.DrawString($"VENDA NÚMERO {simpleSale.Codigo}", boldInvoice, Brushes.Black, horizontalCenterPosition, 100 + height, centerStringFormat);
             graphics.DrawString($"EMISSÃO EM {simpleSale.DataVenda:dd/MM/yyyy HH:mm:ss}", regular5, Brushes.Black, horizontalCenterPosition, 120 + height, centerStringFormat);
-            graphics.DrawImage(Image.FromStream(new MemoryStream(simpleSale.BarCodeImage)), horizontalCenterPosition - 112, 155, 225, 50);
+            using (var picture = Image.FromStream(new MemoryStream(simpleSale.BarCodeImage))) graphics.DrawImage(picture, horizontalCenterPosition - 112, 155, 225, 50);
 
             if (simpleSale.MaxDateToChangeProduct > DateTime.MinValue)
             {
@@ -607,7 +606,7 @@ namespace ERP_PrinterCommom.Services
             var image = GetCompanyLogo();
             if (image != null && image.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(image)), 5, 5, 60, 60);
+                using (var picture = Image.FromStream(new MemoryStream(image))) graphics.DrawImage(picture, 5, 5, 60, 60);
             }
 
             graphics.DrawString($"{simpleSale.Emitente.RazaoSocial.ToUpper()}", regular6, Brushes.Black, 70, 10);
@@ -722,7 +721,7 @@ namespace ERP_PrinterCommom.Services
                     graphics.DrawString($"{payment.DueDate:dd/MM/yyyy}" ?? string.Empty, regular5, Brushes.Black, 65, 220 + height);
                     graphics.DrawString($"{payment.PaymentForm}", regular5, Brushes.Black, 160, 220 + height);
 
-                    foreach (var item in simpleSale.Pagamentos)
+                    foreach (var item in simpleSale.Pagamentos ?? new List<Pagamento>())
                     {
                         var qtd = 0;
                         if (payment.PaymentForm == item.TipoTextoDescricao)
@@ -765,7 +764,8 @@ namespace ERP_PrinterCommom.Services
                 graphics.DrawString($"CONSUMIDOR", regular5, Brushes.Black, horizontalCenterPosition, 270 + height, centerStringFormat);
                 graphics.DrawString(UtilsService.BreakLine(graphics, customerName, regular5, 315, 10, ref sizeBreakLine), regular5, Brushes.Black, horizontalCenterPosition, 285 + height, centerStringFormat);
                 height += sizeBreakLine;
-                graphics.DrawString(UtilsService.BreakLine(graphics, $"{simpleSale.Consumidor.Endereco.Logradouro}, {simpleSale.Consumidor.Endereco.Numero}, {simpleSale.Consumidor.Endereco.Bairro}, {simpleSale.Consumidor.Endereco.Municipio}/{simpleSale.Consumidor.Endereco.Uf?.ToUpper()} - {simpleSale.Consumidor.Endereco.Cep}", regular5, 280, 10, ref sizeBreakLine), regular5, Brushes.Black, horizontalCenterPosition, 300 + height, centerStringFormat);
+                if (simpleSale.Consumidor.Endereco != null)
+                    graphics.DrawString(UtilsService.BreakLine(graphics, $"{simpleSale.Consumidor.Endereco.Logradouro}, {simpleSale.Consumidor.Endereco.Numero}, {simpleSale.Consumidor.Endereco.Bairro}, {simpleSale.Consumidor.Endereco.Municipio}/{simpleSale.Consumidor.Endereco.Uf?.ToUpper()} - {simpleSale.Consumidor.Endereco.Cep}", regular5, 280, 10, ref sizeBreakLine), regular5, Brushes.Black, horizontalCenterPosition, 300 + height, centerStringFormat);
                 height += sizeBreakLine;
                 height += 15;
             }
@@ -846,7 +846,7 @@ namespace ERP_PrinterCommom.Services
             var image = GetCompanyLogo();
             if (image != null && image.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(image)), 5, 5, 70, 70);
+                using (var picture = Image.FromStream(new MemoryStream(image))) graphics.DrawImage(picture, 5, 5, 70, 70);
             }
 
             graphics.DrawString($"{cfe.Emitente.Fantasia}", boldTitle, Brushes.Black, 80, 10);
@@ -998,7 +998,7 @@ namespace ERP_PrinterCommom.Services
 
             totalSize = 0;
             graphics.DrawString($"*Valor Aproximado dos tributos do Item", regular, Brushes.Black, 5, 260 + height);
-            graphics.DrawString($"{UtilsService.BreakLine(graphics, $"Trib aprox ${impostos} (conforme Lei Fed.12.741/2012)", regular, 280, 10, ref totalSize)}", regular, Brushes.Black, 5, 275 + height);
+            graphics.DrawString($"{UtilsService.BreakLine(graphics, $"Trib aprox {impostos} (conforme Lei Fed.12.741/2012)", regular, 280, 10, ref totalSize)}", regular, Brushes.Black, 5, 275 + height);
             height += totalSize;
             graphics.DrawLine(blackPen, 5, 295 + height, 280, 295 + height);
 
@@ -1017,14 +1017,14 @@ namespace ERP_PrinterCommom.Services
             var barcode = GetBarcode();
             if (barcode != null && barcode.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(barcode)), 15, 370 + height, 250, 30);
+                using (var picture = Image.FromStream(new MemoryStream(barcode))) graphics.DrawImage(picture, 15, 370 + height, 250, 30);
                 height += 45;
             }
 
             var qrCode = GetQrcode();
             if (qrCode != null && qrCode.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(qrCode)), 65, 370 + height, 150, 150);
+                using (var picture = Image.FromStream(new MemoryStream(qrCode))) graphics.DrawImage(picture, 65, 370 + height, 150, 150);
             }
 
             var sitefData = GetSaleSitef();
@@ -1066,7 +1066,7 @@ namespace ERP_PrinterCommom.Services
             var image = GetCompanyLogo();
             if (image != null && image.Any())
             {
-                graphics.DrawImage(Image.FromStream(new MemoryStream(image)), 5, 5, 60, 60);
+                using (var picture = Image.FromStream(new MemoryStream(image))) graphics.DrawImage(picture, 5, 5, 60, 60);
             }
 
             graphics.DrawString($"{simpleSale.Emitente.RazaoSocial.ToUpper()}", regular6bold, Brushes.Black, 70, 10);
@@ -1127,7 +1127,8 @@ namespace ERP_PrinterCommom.Services
                 graphics.DrawString($"CLIENTE", italicBold2, Brushes.Black, horizontalCenterPosition, 235 + height, centerStringFormat);
                 graphics.DrawString(UtilsService.BreakLine(graphics, simpleSale.Consumidor.RazaoSocial, regular, 315, 10, ref sizeBreakLine), regular, Brushes.Black, horizontalCenterPosition, 250 + height, centerStringFormat);
                 height += sizeBreakLine;
-                graphics.DrawString(UtilsService.BreakLine(graphics, $"{simpleSale.Consumidor.Endereco.Logradouro}, {simpleSale.Consumidor.Endereco.Numero}, {simpleSale.Consumidor.Endereco.Bairro}, {simpleSale.Consumidor.Endereco.Municipio}/{simpleSale.Consumidor.Endereco.Uf?.ToUpper()} - {simpleSale.Consumidor.Endereco.Cep}", regular6, 260, 10, ref sizeBreakLine), regular6, Brushes.Black, horizontalCenterPosition, 265 + height, centerStringFormat);
+                if (simpleSale.Consumidor.Endereco != null)
+                    graphics.DrawString(UtilsService.BreakLine(graphics, $"{simpleSale.Consumidor.Endereco.Logradouro}, {simpleSale.Consumidor.Endereco.Numero}, {simpleSale.Consumidor.Endereco.Bairro}, {simpleSale.Consumidor.Endereco.Municipio}/{simpleSale.Consumidor.Endereco.Uf?.ToUpper()} - {simpleSale.Consumidor.Endereco.Cep}", regular6, 260, 10, ref sizeBreakLine), regular6, Brushes.Black, horizontalCenterPosition, 265 + height, centerStringFormat);
                 height += sizeBreakLine;
                 height += 15;
             }

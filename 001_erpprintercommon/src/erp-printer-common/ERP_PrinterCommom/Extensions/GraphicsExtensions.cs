@@ -30,10 +30,11 @@ namespace ERP_PrinterCommom.Extensions
         /// <param name="p4">Fourth point of rectangle (bottom right corner).</param>
         public static void DrawBorder(this Graphics g, Color color, float width, Point p1, Point p2, Point p3, Point p4)
         {
-            g.DrawLine(new Pen(color, width), p1, p2);
-            g.DrawLine(new Pen(color, width), p1, p3);
-            g.DrawLine(new Pen(color, width), p2, p4);
-            g.DrawLine(new Pen(color, width), p3, p4);
+            using var pen = new Pen(color, width);
+            g.DrawLine(pen, p1, p2);
+            g.DrawLine(pen, p1, p3);
+            g.DrawLine(pen, p2, p4);
+            g.DrawLine(pen, p3, p4);
         }
     }
 }

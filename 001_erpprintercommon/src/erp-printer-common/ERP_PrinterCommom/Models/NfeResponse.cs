@@ -38,7 +38,7 @@ public class NfeResponse : BaseOrderResponse
     public DateTime DateInvoice { get; set; }
     [JsonProperty("EmContingencia")]
     public bool Contingency { get; set; }
-    [JsonProperty("EmbienteDeEnvio")]
+    [JsonProperty("AmbienteDeEnvio")]
     public string? SendingEnvironment { get; set; }
     [JsonProperty("UfRecepcao")]
     public string? UfReception { get; set; }
