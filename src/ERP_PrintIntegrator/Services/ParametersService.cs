@@ -31,49 +31,49 @@ namespace ERP_PrintIntegrator.Services
 
         public static InvokeParams GetParams(string argument)
         {
-            Dictionary<string, string> paramsDiciotnary = GetParamsDictionary(argument);
+            Dictionary<string, string> paramsDictionary = GetParamsDictionary(argument);
 
             InvokeParams parameters = new InvokeParams
             {
-                MustConfig = paramsDiciotnary.TryGetValue("MustConfig".ToLower(), out var mustConfig) && mustConfig != "false"
+                MustConfig = paramsDictionary.TryGetValue("MustConfig".ToLower(), out var mustConfig) && mustConfig != "false"
             };
-            if (paramsDiciotnary.ContainsKey("Type".ToLower()))
+            if (paramsDictionary.ContainsKey("Type".ToLower()))
             {
-                foreach (var item in paramsDiciotnary["Type".ToLower()].Split(','))
+                foreach (var item in paramsDictionary["Type".ToLower()].Split(','))
                 {
                     Enum.TryParse(item, out InvokeType type);
                     parameters.Type.Add(type);
                 }
             }
-            if (paramsDiciotnary.ContainsKey("ShowWindow".ToLower()))
+            if (paramsDictionary.ContainsKey("ShowWindow".ToLower()))
             {
-                bool.TryParse(paramsDiciotnary["ShowWindow".ToLower()], out bool showWindow);
+                bool.TryParse(paramsDictionary["ShowWindow".ToLower()], out bool showWindow);
                 parameters.ShowWindow = showWindow;
             }
-            if (paramsDiciotnary.ContainsKey("UserId".ToLower()))
+            if (paramsDictionary.ContainsKey("UserId".ToLower()))
             {
-                parameters.UserId = paramsDiciotnary["UserId".ToLower()];
+                parameters.UserId = paramsDictionary["UserId".ToLower()];
             }
-            if (paramsDiciotnary.ContainsKey("SaleId".ToLower()))
+            if (paramsDictionary.ContainsKey("SaleId".ToLower()))
             {
-                parameters.SaleId = paramsDiciotnary["SaleId".ToLower()];
+                parameters.SaleId = paramsDictionary["SaleId".ToLower()];
             }
-            if (paramsDiciotnary.ContainsKey("TagId".ToLower()))
+            if (paramsDictionary.ContainsKey("TagId".ToLower()))
             {
-                parameters.TagId = paramsDiciotnary["TagId".ToLower()];
+                parameters.TagId = paramsDictionary["TagId".ToLower()];
             }
-            if (paramsDiciotnary.ContainsKey("Copies".ToLower()))
+            if (paramsDictionary.ContainsKey("Copies".ToLower()))
             {
-                if (int.TryParse(paramsDiciotnary["Copies".ToLower()], out int result))
+                if (int.TryParse(paramsDictionary["Copies".ToLower()], out int result))
                     parameters.Copies = result;
             }
-            if (paramsDiciotnary.ContainsKey("PdvOperationId".ToLower()))
+            if (paramsDictionary.ContainsKey("PdvOperationId".ToLower()))
             {
-                parameters.PdvOperationId = paramsDiciotnary["PdvOperationId".ToLower()];
+                parameters.PdvOperationId = paramsDictionary["PdvOperationId".ToLower()];
             }
-            if (paramsDiciotnary.ContainsKey("NfeId".ToLower()))
+            if (paramsDictionary.ContainsKey("NfeId".ToLower()))
             {
-                parameters.NfeId = paramsDiciotnary["NfeId".ToLower()];
+                parameters.NfeId = paramsDictionary["NfeId".ToLower()];
             }
             return parameters;
         }

@@ -127,11 +127,11 @@ namespace ERP_PrinterCommom.Services
             var height = 0;
             var sizeBreakLine = 0;
 
-            double totalPaginas = 0;
+            double totalItems = 0;
             foreach (var produto in nfce.Produtos)
             {
                 height += 20;
-                totalPaginas += Convert.ToDouble(produto.Quantidade);
+                totalItems += Convert.ToDouble(produto.Quantidade);
 
                 graphics.DrawLine(blackPen, 5, 145 + height, 280, 145 + height);
                 sizeBreakLine = 0;
@@ -153,7 +153,7 @@ namespace ERP_PrinterCommom.Services
 
 
             graphics.DrawString($"QTD. TOTAL DE ITENS", regular, Brushes.Black, 5, 180 + height);
-            graphics.DrawString(totalPaginas.ToString(), regular, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
+            graphics.DrawString(totalItems.ToString(), regular, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
 
             graphics.DrawString($"VALOR TOTAL", regular, Brushes.Black, 5, 195 + height);
             graphics.DrawString($"R$ {nfce.Totais.ProdutosValor}", regular, Brushes.Black, finalPagHorizontal, 195 + height, rightAlignment);
@@ -189,18 +189,18 @@ namespace ERP_PrinterCommom.Services
                 if (!string.IsNullOrEmpty(info))
                 {
                     height += 10;
-                    foreach (var abc in info.Replace("<br/>", "|").Split('|'))
+                    foreach (var paragraph in info.Replace("<br/>", "|").Split('|'))
                     {
                         var result = new List<string>();
                         int totalchar = 0;
                         string textFinal = string.Empty;
-                        for (int i = 0; i < abc.Split(' ').ToList().Count(); i++)
+                        for (int i = 0; i < paragraph.Split(' ').ToList().Count(); i++)
                         {
-                            string otherString = abc.Split(' ')[i];
-                            if (totalchar == 0 || totalchar + otherString.Length < 55)
+                            string word = paragraph.Split(' ')[i];
+                            if (totalchar == 0 || totalchar + word.Length < 55)
                             {
-                                textFinal += totalchar == 0 ? otherString : " " + otherString;
-                                totalchar += totalchar == 0 ? otherString.Length : otherString.Length + 1;
+                                textFinal += totalchar == 0 ? word : " " + word;
+                                totalchar += totalchar == 0 ? word.Length : word.Length + 1;
                             }
                             else
                             {
@@ -211,7 +211,7 @@ namespace ERP_PrinterCommom.Services
                                 totalchar = 0;
                                 i--;
                             }
-                            if (abc.Split(' ').Count() - 1 == i)
+                            if (paragraph.Split(' ').Count() - 1 == i)
                             {
                                 result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
@@ -349,11 +349,11 @@ namespace ERP_PrinterCommom.Services
 
             height += 10;
             var sizeBreakLine = 0;
-            double totalPaginas = 0;
+            double totalItems = 0;
             foreach (var produto in nfce.Produtos)
             {
                 height += 20;
-                totalPaginas += Convert.ToDouble(produto.Quantidade);
+                totalItems += Convert.ToDouble(produto.Quantidade);
 
                 graphics.DrawLine(blackPen, 5, 145 + height, 203, 145 + height);
 
@@ -376,7 +376,7 @@ namespace ERP_PrinterCommom.Services
 
 
             graphics.DrawString($"QTD. TOTAL DE ITENS", regular, Brushes.Black, 5, 180 + height);
-            graphics.DrawString(totalPaginas.ToString(), regular, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
+            graphics.DrawString(totalItems.ToString(), regular, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
 
             graphics.DrawString($"VALOR TOTAL", regular, Brushes.Black, 5, 195 + height);
             graphics.DrawString($"R$ {nfce.Totais.ProdutosValor}", regular, Brushes.Black, finalPagHorizontal, 195 + height, rightAlignment);
@@ -415,18 +415,18 @@ namespace ERP_PrinterCommom.Services
                 {
                     height += 10;
 
-                    foreach (var abc in info.Replace("<br/>", "|").Split('|'))
+                    foreach (var paragraph in info.Replace("<br/>", "|").Split('|'))
                     {
                         var result = new List<string>();
                         int totalchar = 0;
                         string textFinal = string.Empty;
-                        for (int i = 0; i < abc.Split(' ').ToList().Count(); i++)
+                        for (int i = 0; i < paragraph.Split(' ').ToList().Count(); i++)
                         {
-                            string otherString = abc.Split(' ')[i];
-                            if (totalchar == 0 || totalchar + otherString.Length < 40)
+                            string word = paragraph.Split(' ')[i];
+                            if (totalchar == 0 || totalchar + word.Length < 40)
                             {
-                                textFinal += totalchar == 0 ? otherString : " " + otherString;
-                                totalchar += totalchar == 0 ? otherString.Length : otherString.Length + 1;
+                                textFinal += totalchar == 0 ? word : " " + word;
+                                totalchar += totalchar == 0 ? word.Length : word.Length + 1;
                             }
                             else
                             {
@@ -437,7 +437,7 @@ namespace ERP_PrinterCommom.Services
                                 totalchar = 0;
                                 i--;
                             }
-                            if (abc.Split(' ').Count() - 1 == i)
+                            if (paragraph.Split(' ').Count() - 1 == i)
                             {
                                 result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
@@ -629,11 +629,11 @@ namespace ERP_PrinterCommom.Services
             graphics.DrawString("Qtd.", regular6, Brushes.Black, 205, 150 + height);
             graphics.DrawString("Vlr. Total", regular6, Brushes.Black, 235, 150 + height);
 
-            double totalPages = 0;
+            double totalItems = 0;
             foreach (var product in simpleSale.Produtos)
             {
                 height += 20;
-                totalPages += Convert.ToDouble(product.Quantidade);
+                totalItems += Convert.ToDouble(product.Quantidade);
 
                 graphics.DrawLine(blackPen, 5, 145 + height, 280, 145 + height);
 
@@ -650,7 +650,7 @@ namespace ERP_PrinterCommom.Services
 
             graphics.DrawLine(blackPen, 5, 170 + height, 280, 170 + height);
             graphics.DrawString($"QTD. TOTAL DE ITENS", regular5, Brushes.Black, 5, 180 + height);
-            graphics.DrawString(totalPages.ToString(), regular5, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
+            graphics.DrawString(totalItems.ToString(), regular5, Brushes.Black, finalPagHorizontal, 180 + height, rightAlignment);
             graphics.DrawString($"VALOR TOTAL", regular5, Brushes.Black, 5, 195 + height);
             graphics.DrawString(simpleSale.ValorTotal.ToString("C2", culture), regular5, Brushes.Black, finalPagHorizontal, 195 + height, rightAlignment);
 
@@ -726,9 +726,9 @@ namespace ERP_PrinterCommom.Services
                         var qtd = 0;
                         if (payment.PaymentForm == item.TipoTextoDescricao)
                         {
-                            foreach (var entrie in entries)
+                            foreach (var entry in entries)
                             {
-                                if (entrie.PaymentForm == item.TipoTextoDescricao)
+                                if (entry.PaymentForm == item.TipoTextoDescricao)
                                 {
                                     qtd++;
                                 }
@@ -1088,11 +1088,11 @@ namespace ERP_PrinterCommom.Services
             graphics.DrawString("Qtd.", regular6bold, Brushes.Black, 205, 140 + height);
             graphics.DrawString("Vlr. Total", regular6bold, Brushes.Black, 235, 140 + height);
 
-            double totalPages = 0;
+            double totalItems = 0;
             foreach (var product in simpleSale.Produtos)
             {
                 height += 20;
-                totalPages += Convert.ToDouble(product.Quantidade);
+                totalItems += Convert.ToDouble(product.Quantidade);
 
                 graphics.DrawLine(blackPen, 5, 140 + height, 280, 140 + height);
 
@@ -1108,7 +1108,7 @@ namespace ERP_PrinterCommom.Services
 
             graphics.DrawLine(blackPen, 5, 160 + height, 280, 160 + height);
             graphics.DrawString($"QTD. TOTAL DE ITENS", regular6, Brushes.Black, 5, 170 + height);
-            graphics.DrawString(totalPages.ToString(), regular6, Brushes.Black, finalPagHorizontal, 170 + height, rightAlignment);
+            graphics.DrawString(totalItems.ToString(), regular6, Brushes.Black, finalPagHorizontal, 170 + height, rightAlignment);
             graphics.DrawString($"VALOR TOTAL", regular6, Brushes.Black, 5, 185 + height);
             graphics.DrawString($"{simpleSale.ValorTotal.ToString("C2", culture)}", regular6, Brushes.Black, finalPagHorizontal, 185 + height, rightAlignment);
             graphics.DrawString($"VALOR A PAGAR", regular6, Brushes.Black, 5, 200 + height);

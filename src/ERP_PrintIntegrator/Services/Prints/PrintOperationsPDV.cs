@@ -74,12 +74,12 @@ namespace ERP_PrintIntegrator.Services.Prints
             Font fontStandard = new Font(FontFamily.GenericSansSerif, 5f, System.Drawing.FontStyle.Regular);
             Font fontHeaderTitle = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Bold);
 
-            StringFormat stringFomattCenter = new StringFormat
+            StringFormat stringFormatCenter = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 Trimming = StringTrimming.EllipsisWord
             };
-            StringFormat stringFomattFar = new StringFormat
+            StringFormat stringFormatFar = new StringFormat
             {
                 Alignment = StringAlignment.Far
             };
@@ -89,28 +89,28 @@ namespace ERP_PrintIntegrator.Services.Prints
             int addY = 0;
             int y = 0;
 
-            graphics.DrawString($"{operation.Issuer.RazaoSocial.ToUpper()}", fontHeaderTitle, Brushes.Black, X, 10, stringFomattCenter);
-            graphics.DrawString($"CNPJ - {operation.Issuer.Cnpj}", fontStandard2, Brushes.Black, X, 20, stringFomattCenter);
-            graphics.DrawString($"Inscrição Estadual - {operation.Issuer.InscricaoEstadual}", fontStandard2, Brushes.Black, X, 30, stringFomattCenter);
+            graphics.DrawString($"{operation.Issuer.RazaoSocial.ToUpper()}", fontHeaderTitle, Brushes.Black, X, 10, stringFormatCenter);
+            graphics.DrawString($"CNPJ - {operation.Issuer.Cnpj}", fontStandard2, Brushes.Black, X, 20, stringFormatCenter);
+            graphics.DrawString($"Inscrição Estadual - {operation.Issuer.InscricaoEstadual}", fontStandard2, Brushes.Black, X, 30, stringFormatCenter);
             graphics.DrawString($"{operation.Issuer.Endereco.Logradouro}, {operation.Issuer.Endereco.Numero} - {operation.Issuer.Endereco.Bairro + "\n"}{operation.Issuer.Endereco.Municipio}, {operation.Issuer.Endereco.Uf?.ToUpper()} " +
-                    $"- CEP : {operation.Issuer.Endereco.Cep}", fontStandard2, Brushes.Black, X, 40, stringFomattCenter);
+                    $"- CEP : {operation.Issuer.Endereco.Cep}", fontStandard2, Brushes.Black, X, 40, stringFormatCenter);
 
-            graphics.DrawString($"COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle, Brushes.Black, X, 75, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>>>REFORÇO DE CAIXA<<<<<<<<" : ">>>>>>>RETIRADA DE CAIXA<<<<<<<", fontHeaderTitle, Brushes.Black, X, 100, stringFomattCenter);
-            graphics.DrawString($"REALIZADO NO DIA: {operation.Date.ToString("dd/MM/yyyy - HH:mm")}", fontHeaderTitle, Brushes.Black, X, 115, stringFomattCenter);
+            graphics.DrawString($"COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle, Brushes.Black, X, 75, stringFormatCenter);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>>>REFORÇO DE CAIXA<<<<<<<<" : ">>>>>>>RETIRADA DE CAIXA<<<<<<<", fontHeaderTitle, Brushes.Black, X, 100, stringFormatCenter);
+            graphics.DrawString($"REALIZADO NO DIA: {operation.Date.ToString("dd/MM/yyyy - HH:mm")}", fontHeaderTitle, Brushes.Black, X, 115, stringFormatCenter);
             graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle, Brushes.Black, 5, 150);
             graphics.DrawString(UtilsService.BreakLine(graphics, operation.CashWithdrawalReason, fontStandard2, 430, 10,ref y), fontStandard2, Brushes.Black, 5, 170);
 
             graphics.DrawString($"REALIZADO POR:", fontStandard2, Brushes.Black, 5, 200 + addY);
-            graphics.DrawString($"{operation.OperatorName}", fontStandard2, Brushes.Black, labelX, 200 + addY, stringFomattFar);
+            graphics.DrawString($"{operation.OperatorName}", fontStandard2, Brushes.Black, labelX, 200 + addY, stringFormatFar);
 
             graphics.DrawString($"E-MAIL:", fontStandard2, Brushes.Black, 5, 215 + addY);
-            graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFomattFar);
+            graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFormatFar);
 
             graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
-            graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFomattFar);
+            graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFormatFar);
 
-            graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, labelX, 240 + addY, stringFomattFar);
+            graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, labelX, 240 + addY, stringFormatFar);
 
             fontStandard2.Dispose();
             fontStandard.Dispose();
@@ -128,12 +128,12 @@ namespace ERP_PrintIntegrator.Services.Prints
             using Font fontHeaderTitle80mm = new Font(FontFamily.GenericSansSerif, 8f, System.Drawing.FontStyle.Bold);
             using Font fontHeaderTitle80mmBigger = new Font(FontFamily.GenericSansSerif, 9f, System.Drawing.FontStyle.Bold);
 
-            StringFormat stringFomattCenter = new StringFormat
+            StringFormat stringFormatCenter = new StringFormat
             {
                 Alignment = StringAlignment.Center,
                 Trimming = StringTrimming.EllipsisWord
             };
-            StringFormat stringFomattFar = new StringFormat
+            StringFormat stringFormatFar = new StringFormat
             {
                 Alignment = StringAlignment.Far
             };
@@ -161,21 +161,21 @@ namespace ERP_PrintIntegrator.Services.Prints
                     + $"{operation.Issuer.Endereco.Municipio}, {operation.Issuer.Endereco.Uf?.ToUpper()} "
                     + $"- CEP : {operation.Issuer.Endereco.Cep}", fontStandard2, 430, 10, ref y), fontStandard2, Brushes.Black, 70, 40);
 
-            graphics.DrawString("COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle80mm, Brushes.Black, X, 75, stringFomattCenter);
-            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>REFORÇO DE CAIXA<<<<<<" : ">>>>>RETIRADA DE CAIXA<<<<<", fontHeaderTitle80mmBigger, Brushes.Black, X, 100, stringFomattCenter);
-            graphics.DrawString($"REALIZADO NA DATA:" + operation.Date.ToString("dd/MM/yyyy - HH:mm"), fontHeaderTitle, Brushes.Black, X, 115, stringFomattCenter);
+            graphics.DrawString("COMPROVANTE DE OPERAÇÃO DE CAIXA", fontHeaderTitle80mm, Brushes.Black, X, 75, stringFormatCenter);
+            graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? ">>>>>>REFORÇO DE CAIXA<<<<<<" : ">>>>>RETIRADA DE CAIXA<<<<<", fontHeaderTitle80mmBigger, Brushes.Black, X, 100, stringFormatCenter);
+            graphics.DrawString($"REALIZADO NA DATA:" + operation.Date.ToString("dd/MM/yyyy - HH:mm"), fontHeaderTitle, Brushes.Black, X, 115, stringFormatCenter);
             graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "Motivo do Reforço" : "Motivo da Retirada", fontHeaderTitle80mm, Brushes.Black, 5, 150);
             graphics.DrawString(UtilsService.BreakLine(graphics, operation.CashWithdrawalReason, fontStandard2, 430, 10, ref y), fontStandard2, Brushes.Black, 5, 170);
 
 
             graphics.DrawString($"REALIZADO POR:", fontStandard2, Brushes.Black, 5, 200 + addY);
-            graphics.DrawString($"{operation.OperatorName}", fontStandard2, Brushes.Black, labelX, 200 + addY, stringFomattFar);
+            graphics.DrawString($"{operation.OperatorName}", fontStandard2, Brushes.Black, labelX, 200 + addY, stringFormatFar);
 
             graphics.DrawString($"E-MAIL:", fontStandard2, Brushes.Black, 5, 215 + addY);
-            graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFomattFar);
+            graphics.DrawString($"{operation.Username}", fontStandard2, Brushes.Black, labelX, 215 + addY, stringFormatFar);
 
             graphics.DrawString(operation.OperationType == TipoOperacaoPDV.CashReinforcement ? "VALOR REFORÇADO:" : "VALOR RETIRADO:", fontStandard2, Brushes.Black, 5, 230 + addY);
-            graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFomattFar);
+            graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFormatFar);
 
             graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, 5, 240 + addY);
         

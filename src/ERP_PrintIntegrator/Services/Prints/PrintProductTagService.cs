@@ -185,7 +185,7 @@ namespace ERP_PrintIntegrator.Services.Prints
             var rowMarginTop = 0;
             var barcodeFontSize = 0;
             var borderX = 0;
-            var barcodeRotation = 0;
+            var barcodeX = 0;
             var execute = false;
 
             if (this.FontSize <= 4)
@@ -252,7 +252,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         if (this.PrintWidth > 790)
                         {
                             barcodeFontSize = 56;
-                            barcodeRotation = borderX + ((this.PrintWidth - 870) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 870) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 870) / 2);
 
@@ -261,7 +261,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         else if (this.PrintWidth > 660)
                         {
                             barcodeFontSize = 55;
-                            barcodeRotation = borderX + ((this.PrintWidth - 730) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 730) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 730) / 2);
 
@@ -270,7 +270,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         else if (this.PrintWidth > 530)
                         {
                             barcodeFontSize = 54;
-                            barcodeRotation = borderX + ((this.PrintWidth - 590) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 590) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 590) / 2);
 
@@ -279,7 +279,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         else if (this.PrintWidth > 420)
                         {
                             barcodeFontSize = 53;
-                            barcodeRotation = borderX + ((this.PrintWidth - 480) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 480) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 480) / 2);
 
@@ -288,7 +288,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         else if (this.PrintWidth >= 300)
                         {
                             barcodeFontSize = 52;
-                            barcodeRotation = borderX + ((this.PrintWidth - 310) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 310) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 310) / 2);
 
@@ -297,7 +297,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         else
                         {
                             barcodeFontSize = 51;
-                            barcodeRotation = borderX + ((this.PrintWidth - 230) <= 0
+                            barcodeX = borderX + ((this.PrintWidth - 230) <= 0
                                                   ? 0
                                                   : (this.PrintWidth - 230) / 2);
 
@@ -307,7 +307,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         //Base do EAN - N8802
                         //1{f ou  F}{Orientação 00-11}{Altura 000-999}{Y 0000-9999}{X 0000-9999}{ean}
                         this._ProductTagFinal +=
-                            $"1{(this.Tag.ShowBarcodeNumber ? "F" : "f")}{barcodeFontSize:00}{this.HeightEAN:000}{rowMarginTop:0000}{barcodeRotation:0000}{product.Barcode}\r\n";
+                            $"1{(this.Tag.ShowBarcodeNumber ? "F" : "f")}{barcodeFontSize:00}{this.HeightEAN:000}{rowMarginTop:0000}{barcodeX:0000}{product.Barcode}\r\n";
 
                         rowMarginTop -= (int)(nameOrCodeHeight * 1.3);
                     }
@@ -469,7 +469,7 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             this.Tag = this.GetTag();
 
-            int temp = UnitConversionService.CmToMm(this.Tag.Pattern.MarginTop) * 8 + 5;
+            int borderTop = UnitConversionService.CmToMm(this.Tag.Pattern.MarginTop) * 8 + 5;
 
             this.PaperWidth = UnitConversionService.CmToMm(this.Tag.Pattern.PaperWidth) * 8; //Espaço utilizado na impressora
             this.PaperHeight =
@@ -518,7 +518,7 @@ namespace ERP_PrintIntegrator.Services.Prints
             var borderX = 0;
             var borderX2 = 0;
             var borderY2 = 0;
-            var barcodeRotation = 0;
+            var barcodeX = 0;
             var execute = false;
 
             if (this.FontSize <= 4)
@@ -589,26 +589,26 @@ namespace ERP_PrintIntegrator.Services.Prints
                             if (this.PrintWidth > 630)
                             {
                                 barcodeFontSize = 3;
-                                barcodeRotation = rowMarginLeft;
+                                barcodeX = rowMarginLeft;
                                 rowMarginLeft += 320 + this.HorizontalSpace;
                             }
                             else if (this.PrintWidth > 400)
                             {
                                 barcodeFontSize = 2;
-                                barcodeRotation = rowMarginLeft;
+                                barcodeX = rowMarginLeft;
                                 rowMarginLeft += 195 + this.HorizontalSpace;
                             }
                             else
                             {
                                 barcodeFontSize = 1;
-                                barcodeRotation = rowMarginLeft;
+                                barcodeX = rowMarginLeft;
                                 rowMarginLeft += 100 + this.HorizontalSpace;
                             }
 
                             var yBarcode = rowMarginTop + (this.PrintHeight / 4) - (this.HeightEAN / 2) > this.PrintHeight ? this.MarginTop : (rowMarginTop + (this.PrintHeight / 4) - (this.HeightEAN / 2));
                             
                             this._ProductTagFinal +=
-                                $"B{barcodeRotation},{yBarcode},0,E30,{barcodeFontSize},5,{this.HeightEAN},{(this.Tag.ShowBarcodeNumber && barcodeFontSize != 1 ? "B" : "N")},\"{product.Barcode}\"\r\n";
+                                $"B{barcodeX},{yBarcode},0,E30,{barcodeFontSize},5,{this.HeightEAN},{(this.Tag.ShowBarcodeNumber && barcodeFontSize != 1 ? "B" : "N")},\"{product.Barcode}\"\r\n";
                         }
                         else
                         {
@@ -616,7 +616,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 6;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 690) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 690) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 690) / 2);
                             }
@@ -624,7 +624,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 5;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 580) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 580) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 580) / 2);
                             }
@@ -632,7 +632,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 4;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 470) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 470) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 470) / 2);
                             }
@@ -640,7 +640,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 3;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 360) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 360) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 360) / 2);
                             }
@@ -648,7 +648,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 2;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 270) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 270) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 270) / 2);
                             }
@@ -656,13 +656,13 @@ namespace ERP_PrintIntegrator.Services.Prints
                             {
                                 barcodeFontSize = 1;
 
-                                barcodeRotation = rowMarginLeft + ((this.PrintWidth - 180) <= 0
+                                barcodeX = rowMarginLeft + ((this.PrintWidth - 180) <= 0
                                                       ? 0
                                                       : (this.PrintWidth - 180) / 2);
                             }
 
                             this._ProductTagFinal +=
-                                $"B{barcodeRotation},{rowMarginTop},0,E30,{barcodeFontSize},5,{this.HeightEAN},{(this.Tag.ShowBarcodeNumber && barcodeFontSize != 1 ? "B" : "N")},\"{product.Barcode}\"\r\n";
+                                $"B{barcodeX},{rowMarginTop},0,E30,{barcodeFontSize},5,{this.HeightEAN},{(this.Tag.ShowBarcodeNumber && barcodeFontSize != 1 ? "B" : "N")},\"{product.Barcode}\"\r\n";
 
                             rowMarginTop += (int) (nameOrCodeHeight + (this.HeightEAN * 1.05));
                         }
@@ -795,7 +795,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         if (this.Tag.ShowBorder)
                         {
                             borderX = this.MarginLeftBorda;
-                            borderY = temp;
+                            borderY = borderTop;
 
                             borderY2 = borderY + this.PrintHeightBorda - 16;
 
@@ -829,7 +829,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                 if (this.Tag.ShowBorder)
                 {
                     borderX = this.MarginLeftBorda;
-                    borderY = temp;
+                    borderY = borderTop;
 
                     borderY2 = borderY + this.PrintHeightBorda - 16;
 
