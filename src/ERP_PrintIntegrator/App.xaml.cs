@@ -24,8 +24,6 @@ namespace ERP_PrintIntegrator {
 				new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
 
 			Process proc = Process.GetCurrentProcess();
-			var list = Process.GetProcesses().Where(p => p.ProcessName == proc.ProcessName && p.Id != proc.Id);
-
 			var process = Process.GetProcesses().Where(p => p.ProcessName == proc.ProcessName && p.Id != proc.Id).FirstOrDefault();
 			if (process != null) {
 				var args = Environment.GetCommandLineArgs();

@@ -55,7 +55,6 @@ namespace ERP_PrintIntegrator.Services
         {
             RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 
-            string name = key.GetValue("ERP Integraçao Impressora")?.ToString();
             key.SetValue("ERP Integraçao Impressora", $"{path} c2hvd1dpbmRvdz1mYWxzZQ==");
             key.Close();
         }

@@ -213,10 +213,6 @@ namespace ERP_PrinterCommom.Services
                 graphics.DrawString($"Valor aprox. dos tributos:{Environment.NewLine} {String.Join("", taxesDescription)}{Environment.NewLine} (Fonte: IBPT)"
                 , fntArialRegularMedia, Brushes.Black, 5, startLine += lineToAdd);
             }
-
-            printFntArialRegular.Dispose();
-            fntArialRegularPequena.Dispose();
-            printFntArialBold.Dispose();
         }
     }
 }

@@ -191,7 +191,6 @@ namespace ERP_PrinterCommom.Services
                     height += 10;
                     foreach (var paragraph in info.Replace("<br/>", "|").Split('|'))
                     {
-                        var result = new List<string>();
                         int totalchar = 0;
                         string textFinal = string.Empty;
                         for (int i = 0; i < paragraph.Split(' ').ToList().Count(); i++)
@@ -204,7 +203,6 @@ namespace ERP_PrinterCommom.Services
                             }
                             else
                             {
-                                result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
                                 textFinal = "";
@@ -213,7 +211,6 @@ namespace ERP_PrinterCommom.Services
                             }
                             if (paragraph.Split(' ').Count() - 1 == i)
                             {
-                                result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
                             }
@@ -417,7 +414,6 @@ namespace ERP_PrinterCommom.Services
 
                     foreach (var paragraph in info.Replace("<br/>", "|").Split('|'))
                     {
-                        var result = new List<string>();
                         int totalchar = 0;
                         string textFinal = string.Empty;
                         for (int i = 0; i < paragraph.Split(' ').ToList().Count(); i++)
@@ -430,7 +426,6 @@ namespace ERP_PrinterCommom.Services
                             }
                             else
                             {
-                                result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
                                 textFinal = "";
@@ -439,7 +434,6 @@ namespace ERP_PrinterCommom.Services
                             }
                             if (paragraph.Split(' ').Count() - 1 == i)
                             {
-                                result.Add(textFinal);
                                 graphics.DrawString(textFinal, regular, Brushes.Black, 5, 255 + height, leftAlignment);
                                 height += 12;
                             }
@@ -531,14 +525,7 @@ namespace ERP_PrinterCommom.Services
             var italicBold = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Bold);
             var boldInvoice = new Font(FontFamily.GenericSansSerif, 9, FontStyle.Bold);
 
-            var blackPen = new Pen(Color.Black, 1)
-            {
-                DashPattern = new float[] { 2, 2 }
-            };
-
             var centerStringFormat = new StringFormat() { Alignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisWord };
-            StringFormat rightAlignment = new StringFormat { Alignment = StringAlignment.Far };
-            var culture = Thread.CurrentThread.CurrentCulture;
             var horizontalCenterPosition = 142;
             var height = 0;
             var sizeBreakLine = 0;

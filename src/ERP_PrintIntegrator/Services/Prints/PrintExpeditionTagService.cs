@@ -144,7 +144,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             Font fontStandardHeaderTitle = new Font(FontFamily.GenericSerif, 6f, System.Drawing.FontStyle.Bold);
             Font fontHeaderTitle = new Font(FontFamily.GenericSerif, 9f, System.Drawing.FontStyle.Bold);
             Font fontStandardTitleTag = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Regular);
-            Font fontStandardTitle = new Font(FontFamily.GenericSansSerif, 7f, System.Drawing.FontStyle.Regular);
             Font fontStandard = new Font(FontFamily.GenericSansSerif, 9f, System.Drawing.FontStyle.Regular);
 
             int linePosition = 0;
@@ -205,7 +204,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             fontStandardHeaderTitle.Dispose();
             fontHeaderTitle.Dispose();
             fontStandardTitleTag.Dispose();
-            fontStandardTitle.Dispose();
             fontStandard.Dispose();
         }
 

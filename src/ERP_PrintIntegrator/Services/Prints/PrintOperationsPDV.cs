@@ -71,7 +71,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             var operation = GetOperationToPrint();
 
             Font fontStandard2 = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Regular);
-            Font fontStandard = new Font(FontFamily.GenericSansSerif, 5f, System.Drawing.FontStyle.Regular);
             Font fontHeaderTitle = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Bold);
 
             StringFormat stringFormatCenter = new StringFormat
@@ -113,7 +112,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, labelX, 240 + addY, stringFormatFar);
 
             fontStandard2.Dispose();
-            fontStandard.Dispose();
             fontHeaderTitle.Dispose();
         }
 
@@ -122,7 +120,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             var operation = GetOperationToPrint();
 
             using Font fontStandard2 = new Font(FontFamily.GenericSansSerif, 7f, System.Drawing.FontStyle.Regular);
-            using Font fontStandard = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Regular);
             using Font fontHeaderTitle = new Font(FontFamily.GenericSansSerif, 6f, System.Drawing.FontStyle.Bold);
 
             using Font fontHeaderTitle80mm = new Font(FontFamily.GenericSansSerif, 8f, System.Drawing.FontStyle.Bold);
@@ -178,11 +175,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             graphics.DrawString("R$ " + operation.Value.ToString("0.00"), fontStandard2, Brushes.Black, labelX, 230 + addY, stringFormatFar);
 
             graphics.DrawString($"valores apenas em dinheiro e cheque.", fontHeaderTitle, Brushes.Black, 5, 240 + addY);
-        
-
-            fontStandard2.Dispose();
-            fontStandard.Dispose();
-            fontHeaderTitle.Dispose();
         }
 
         #endregion

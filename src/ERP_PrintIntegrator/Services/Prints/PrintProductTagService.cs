@@ -87,8 +87,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             {
                 LogsService.Write($"Imprimindo Etiqueta de Produtos: {this.TagId}");
 
-                using var printDocument = new PrintDocument();
-
                 PrintConfiguration config = ConfigurationService.Get();
 
                 if (config.TagPrinterName.Contains("203dpi") && config.TagPrinterName.Contains("PPLA"))
@@ -137,8 +135,6 @@ namespace ERP_PrintIntegrator.Services.Prints
 
         private void Print203dpi_PPLA()
         {
-            PrintConfiguration config = ConfigurationService.Get();
-
             this.Tag = this.GetTag();
 
             this.PaperWidth = UnitConversionService.CmToMm(this.Tag.Pattern.PaperWidth) * 10;
@@ -180,7 +176,6 @@ namespace ERP_PrintIntegrator.Services.Prints
             var nameOrCodeHeight = 0;
             var priceHeight = 0;
 
-            var counter = 0;
             var itemCounter = 1;
             var rowMarginTop = 0;
             var barcodeFontSize = 0;
@@ -243,7 +238,6 @@ namespace ERP_PrintIntegrator.Services.Prints
                         borderX += this.PrintWidth + this.HorizontalSpace - (this.Tag.ShowBorder ? 8 : 0);
                     }
 
-                    counter++;
                     itemCounter++;
 
                     //Escreve o código de barras
@@ -465,8 +459,6 @@ namespace ERP_PrintIntegrator.Services.Prints
 
         private void Print203dpi_PPLB()
         {
-            PrintConfiguration config = ConfigurationService.Get();
-
             this.Tag = this.GetTag();
 
             int borderTop = UnitConversionService.CmToMm(this.Tag.Pattern.MarginTop) * 8 + 5;
@@ -509,7 +501,6 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             int nameOrCodeHeight;
             int priceHeight;
-            var counter = 0;
             var itemCounter = 1;
             var rowMarginTop = 0;
             var rowMarginLeft = 0;
@@ -578,7 +569,6 @@ namespace ERP_PrintIntegrator.Services.Prints
                                 (this.PrintWidth + this.HorizontalSpace) - (this.Tag.ShowBorder ? 4 * (itemCounter - 1) : 0);
                     }
 
-                    counter++;
                     itemCounter++;
 
                     //Escreve o código de barras
@@ -1136,9 +1126,6 @@ namespace ERP_PrintIntegrator.Services.Prints
 
             graphics.DrawLine(pen, this.MarginLeft, marginTopOffset + 10, this.PrintWidth + this.MarginLeft,
                 marginTopOffset + 10);
-
-            font.Dispose();
-            variableValueFont.Dispose();
             this._PrintedTags = 0;
             return false;
         }
