@@ -95,7 +95,7 @@ namespace ERP_PrintIntegrator
 				notifyIcon = new System.Windows.Forms.NotifyIcon()
 				{
 					Icon = new System.Drawing.Icon(
-						(System.Windows.Forms.Application.ExecutablePath.ToString().Substring(0, System.Windows.Forms.Application.ExecutablePath.ToString().LastIndexOf("\\") + 1)) + "printer.ico"
+						(System.Windows.Forms.Application.ExecutablePath.Substring(0, System.Windows.Forms.Application.ExecutablePath.LastIndexOf("\\") + 1)) + "printer.ico"
 					),
 					Visible = true
 				};
@@ -114,8 +114,8 @@ namespace ERP_PrintIntegrator
 			if (!Parameters.Type.Any(x => x != InvokeType.Unknown) || Parameters.MustConfig)
 			{
 				//Registers protocol
-				RegisterProtocolService.Register(System.Windows.Forms.Application.ExecutablePath.ToString(), AppSettingsService.CustomProtocolName, AppSettingsService.ChromeWhitelistProtocolPath);
-				RegisterProtocolService.RegisterStartupWindows(System.Windows.Forms.Application.ExecutablePath.ToString());
+				RegisterProtocolService.Register(System.Windows.Forms.Application.ExecutablePath, AppSettingsService.CustomProtocolName, AppSettingsService.ChromeWhitelistProtocolPath);
+				RegisterProtocolService.RegisterStartupWindows(System.Windows.Forms.Application.ExecutablePath);
 			}
 			else if(Parameters.Type.Any(x => x != InvokeType.Unknown)) {
 				if (!InitializeApp()) return;
@@ -264,7 +264,7 @@ namespace ERP_PrintIntegrator
 			{
 				Process.Start(new ProcessStartInfo()
 				{
-					FileName = System.Windows.Forms.Application.ExecutablePath.ToString(),
+					FileName = System.Windows.Forms.Application.ExecutablePath,
 					Arguments = ParametersService.GetParamsBase64(Parameters),
 					UseShellExecute = true,
 					Verb = "runas"

@@ -105,7 +105,7 @@ namespace ERP_PrintIntegrator.Services
                 {
                     PrintConfiguration config = ConfigurationService.Get();
                     var apiService = new ApiService();
-                    string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/UpdateElranexPrinterName?userId="}{config.ElranexUserId}";
+                    string url = $"{AppSettingsService.NovaApiV2Url}PrintOrder/UpdateElranexPrinterName?userId={config.ElranexUserId}";
                     apiService.Put<string>(url, new { Uid = config.Uid, PrinterName = config.PrinterName });
                 }
                 catch (Exception ex)
@@ -120,7 +120,7 @@ namespace ERP_PrintIntegrator.Services
         {
             var apiService = new ApiService();
 
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/GetUserId?printerId="}{ConfigurationService.Get().Uid}&userId={ConfigurationService.Get().ElranexUserId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}PrintOrder/GetUserId?printerId={ConfigurationService.Get().Uid}&userId={ConfigurationService.Get().ElranexUserId}";
             return apiService.Get<string>(url);
         }
 
@@ -129,7 +129,7 @@ namespace ERP_PrintIntegrator.Services
             var apiService = new ApiService();
 
             PrintConfiguration config = ConfigurationService.Get();
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/GetSalesToPrint?userId="}{config.ElranexUserId}{"&printerId="}{config.Uid}";
+            string url = $"{AppSettingsService.NovaApiV2Url}PrintOrder/GetSalesToPrint?userId={config.ElranexUserId}&printerId={config.Uid}";
             return apiService.Get<List<PrintIntegratorQueue>>(url);
         }
 
@@ -138,7 +138,7 @@ namespace ERP_PrintIntegrator.Services
             var apiService = new ApiService();
 
             PrintConfiguration config = ConfigurationService.Get();
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorPrinter?entityId="}{entityId}{"&userId="}{config.ElranexUserId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}PrintOrder/DeletePrintIntegratorPrinter?entityId={entityId}&userId={config.ElranexUserId}";
             apiService.Delete<string>(url);
         }
 
@@ -146,7 +146,7 @@ namespace ERP_PrintIntegrator.Services
         {
             var apiService = new ApiService();
 
-            string url = $"{AppSettingsService.NovaApiV2Url}{"PrintOrder/DeletePrintIntegratorQueue?userId="}{ConfigurationService.Get().ElranexUserId}{"&entityId="}{entityId}";
+            string url = $"{AppSettingsService.NovaApiV2Url}PrintOrder/DeletePrintIntegratorQueue?userId={ConfigurationService.Get().ElranexUserId}&entityId={entityId}";
             apiService.Delete<string>(url);
         }
 

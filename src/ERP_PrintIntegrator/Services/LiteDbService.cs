@@ -20,7 +20,7 @@ namespace ERP_PrintIntegrator.Services
             {
                 return new LiteDatabase($"Filename={DbPath}; Connection=Shared;");
             }
-            catch (LiteException ex) when (ex.ErrorCode == 103)
+            catch (LiteException ex) when (ex.ErrorCode == LiteException.INVALID_DATABASE)
             {
                 File.Delete(DbPath);
                 return new LiteDatabase($"Filename={DbPath}; Connection=Shared;");

@@ -16,7 +16,7 @@ namespace ERP_PrintIntegrator.Services
             if (!string.IsNullOrEmpty(config.ElranexUserId))
                 userId = config.ElranexUserId;
 
-            HubConnection connection = new HubConnection(AppSettingsService.DaldarenUrl, $"{"printerId="}{ConfigurationService.Get().Uid}{"&sendingMethod="}{sendingMethod}{"&userId="}{userId}");
+            HubConnection connection = new HubConnection(AppSettingsService.DaldarenUrl, $"printerId={ConfigurationService.Get().Uid}&sendingMethod={sendingMethod}&userId={userId}");
             IHubProxy myHub = connection.CreateHubProxy("PrintIntegratorHub");
 
             connection.TraceLevel = Microsoft.AspNet.SignalR.Client.TraceLevels.All;

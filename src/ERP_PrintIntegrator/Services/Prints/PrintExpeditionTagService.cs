@@ -110,9 +110,9 @@ namespace ERP_PrintIntegrator.Services.Prints
                     printDocument.PrintPage += new PrintPageEventHandler(PrintDocument(config).Invoke);
                     printDocument.PrinterSettings.PrinterName = config.TagPrinterName;
 
-                    printDocument.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize($"{80} x {40} mm",
-                                                                UnitConversionService.CmToHi(Convert.ToDecimal(8)),
-                                                                UnitConversionService.CmToHi(Convert.ToDecimal(4)));
+                    printDocument.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("80 x 40 mm",
+                                                                UnitConversionService.CmToHi(8),
+                                                                UnitConversionService.CmToHi(4));
                     printDocument.PrinterSettings.DefaultPageSettings.Landscape = false;
 
                     printDocument.Print();
@@ -138,8 +138,8 @@ namespace ERP_PrintIntegrator.Services.Prints
         {
             var expeditionTag = GetExpeditionTag();
 
-            int width = UnitConversionService.CmToPx(Convert.ToDecimal(8));
-            int height = UnitConversionService.CmToPx(Convert.ToDecimal(4));
+            int width = UnitConversionService.CmToPx(8);
+            int height = UnitConversionService.CmToPx(4);
 
             Font fontStandardHeaderTitle = new Font(FontFamily.GenericSerif, 6f, System.Drawing.FontStyle.Bold);
             Font fontHeaderTitle = new Font(FontFamily.GenericSerif, 9f, System.Drawing.FontStyle.Bold);

@@ -1026,7 +1026,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     {
                         graphics.DrawString(product.Barcode ?? "",
                             font,
-                            Brushes.Black, (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            Brushes.Black, borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
@@ -1035,7 +1035,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     if (this.Tag.ShowCode && (marginTopOffset + barcodeNumberOffset) < rowLimit)
                     {
                         graphics.DrawString($"Código: {product.Code}", font, Brushes.Black,
-                            (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
@@ -1048,7 +1048,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                         var nameResult = UtilsService.BreakLine(graphics, product.Name, font, this.PrintWidth, 10, ref height);
 
                         graphics.DrawString(nameResult, variableStringFont, Brushes.Black,
-                            (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset + height;
                     }
@@ -1058,7 +1058,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     {
                         graphics.DrawString($"Valor: {product.Price.ToString("C2", culture)}",
                             variableValueFont,
-                            Brushes.Black, (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            Brushes.Black, borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
@@ -1067,7 +1067,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     if (this.Tag.ShowBrand && (marginTopOffset + barcodeNumberOffset) < rowLimit)
                     {
                         graphics.DrawString($"Marca: {product.Brand}", font, Brushes.Black,
-                            (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
@@ -1076,7 +1076,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     if (this.Tag.ShowLot && (marginTopOffset + barcodeNumberOffset) < rowLimit)
                     {
                         graphics.DrawString($"Lote: {product.Lot}", font, Brushes.Black,
-                            (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
@@ -1085,7 +1085,7 @@ namespace ERP_PrintIntegrator.Services.Prints
                     if (this.Tag.ShowSerial && (marginTopOffset + barcodeNumberOffset) < rowLimit)
                     {
                         graphics.DrawString($"Serie: {product.Serial}", font, Brushes.Black,
-                            (float) (borderX + centerX), marginTopOffset, variableFormat);
+                            borderX + centerX, marginTopOffset, variableFormat);
 
                         marginTopOffset += barcodeNumberOffset;
                     }
